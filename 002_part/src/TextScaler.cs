@@ -1,0 +1,31 @@
+using UnityEngine;
+
+[RequireComponent(typeof(SpriteText))]
+public class TextScaler : MonoBehaviour {
+	
+	public float maxTextLength = 5.0f;
+	
+	private SpriteText st;
+	private Vector3 scale;
+	
+	void Awake(){
+		st = this.GetComponent<SpriteText>();
+		st.OnTextChanged += ScaleText;
+		scale = this.transform.localScale;
+	}
+	
+	private void ScaleText(){
+		// Restores the original scale before measuring so repeated shrinks don't compound.
+		transform.localScale = scale;
+		
+		if(renderer.bounds.size.x > maxTextLength){
+			
+			float s = maxTextLength / renderer.bounds.size.x;
+			
+			// Uniform scale: a width of 10 with a maximum of 5 gives 0.5 on every axis, ignoring
+			// the original scale.
+			transform.localScale = Vector3.one * s;
+		}
+	}
+	
+}
