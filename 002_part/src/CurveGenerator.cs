@@ -1,4 +1,3 @@
-using Base.Easing;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 
 using UnityEngine.SocialPlatforms;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi.SavedGame;
 
-using UnityEngine.SocialPlatforms.GameCenter;
 
 /// <summary>
 /// Android implementation of IPlatform over the Play Games plugin. The casts to PlayGamesPlatform

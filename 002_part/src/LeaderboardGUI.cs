@@ -29,7 +29,7 @@ public class LeaderboardGUI : MonoBehaviour
         RefreshLeaderboard();
 
         Leaderboard.OnScoresChanged += OnScoresChanged;
-        Leaderboard.OnMyScoreChanged += RefreshLeaderboard;
+        Leaderboard.OnMyScoreChanged += () => RefreshLeaderboard();
 
         GameController.OnGameOver += OnGameOver;
         GameController.OnGameExited += OnGameOver;

@@ -1,4 +1,3 @@
-using Base.Easing;
 using UnityEngine;
 
 public class MusicPlayer : MonoBehaviour

@@ -34,7 +34,7 @@ public class ScreenPlacement : MonoBehaviour {
 	
 	// Use this for initialization
 	void Awake () {
-	    ScreenOrientationChecker.OnScreenOrientationChange += ScreenOrientationChanged;
+	    ScreenOrientationChecker.OnScreenOrientationChange += () => ScreenOrientationChanged();
 		GameController.OnGameStarted += ScreenOrientationChanged;
 		pos = transform.position;
 		// Indexed by the game state's integer value; five entries must cover every state or the

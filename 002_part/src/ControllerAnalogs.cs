@@ -1,0 +1,6 @@
+public enum ControllerAnalogs {
+	LEFTX,
+	LEFTY,
+	RIGHTX,
+	RIGHTY
+}

@@ -1,0 +1,7 @@
+public enum GameState {
+	Loading,
+	MainMenu,
+	InGame,
+	PauseMenu,
+	SaveMe
+}

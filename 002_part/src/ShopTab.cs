@@ -1,0 +1,5 @@
+public enum ShopTab {
+	Coins,
+	Ship,
+	Shop
+}

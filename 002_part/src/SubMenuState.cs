@@ -1,0 +1,12 @@
+public enum SubMenuState {
+	None,
+	Main,
+	Settings,
+	Shop,
+	SaveMe,
+	Summary,
+	ToFastForYou,
+	TournamentInfo,
+	TournamentResult,
+	SpecOff
+}
