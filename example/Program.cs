@@ -54,6 +54,12 @@ public static class Program
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string rest = line.Substring(words[0].Length).Trim();
+        // The device's alert dialog is modal: nothing else takes input until it is answered.
+        if (NativeAlert.IsShowing && Array.IndexOf(new[] { "tap", "type", "drag", "key", "slide", "scroll" }, words[0]) >= 0)
+        {
+            Console.WriteLine("an alert is open: answer it first");
+            return;
+        }
         switch (words[0])
         {
             case "show":
@@ -166,7 +172,8 @@ public static class Program
             }
             UIButton button = go.GetComponent<UIButton>();
             if (button != null)
-                Console.WriteLine("[button] " + path + (button.controlIsEnabled ? "" : " (disabled)"));
+                Console.WriteLine("[button] " + path
+                    + (button.controlIsEnabled && button.controlState != UIButton.CONTROL_STATE.DISABLED ? "" : " (disabled)"));
             UIRadioBtn radio = go.GetComponent<UIRadioBtn>();
             if (radio != null)
                 Console.WriteLine("[tab] " + path + (radio.Value ? " (selected)" : ""));
@@ -176,11 +183,21 @@ public static class Program
             UIProgressBar bar = go.GetComponent<UIProgressBar>();
             if (bar != null)
                 Console.WriteLine("[bar] " + path + " = " + bar.Value.ToString("0.00", CultureInfo.InvariantCulture));
+            ProgressCircle ring = go.GetComponent<ProgressCircle>();
+            if (ring != null)
+                Console.WriteLine("[ring] " + path + " = " + ring.progress.ToString("0.00", CultureInfo.InvariantCulture));
             UITextField field = go.GetComponent<UITextField>();
             if (field != null)
                 Console.WriteLine("[field] " + path + ": " + field.Content);
             if (go.GetComponent<LoadingCircle>() != null)
                 Console.WriteLine("[loading] " + path);
+        }
+        // What the speaker plays.
+        foreach (GameObject go in EngineHost.SceneObjects)
+        {
+            AudioSource audio = go.GetComponent<AudioSource>();
+            if (audio != null && audio.isPlaying && !AudioListener.pause)
+                Console.WriteLine("[sound] " + Path(go.transform) + ": " + audio.clip.name);
         }
         Vector3 p = Scene.Ship.position;
         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ship: x={0:0.00} y={1:0.00}", p.x, p.y));

@@ -57,14 +57,24 @@ public static class Scene
         if (go.GetComponent<Renderer>() == null) go.AddComponent<MeshRenderer>();
         go.AddComponent<BoxCollider>();
         T control = go.AddComponent<T>();
-        if (control is UIButton b) { b.scriptWithMethodToInvoke = target; b.methodToInvoke = method; }
-        if (control is UIRadioBtn r) { r.scriptWithMethodToInvoke = target; r.methodToInvoke = method; }
+        if (control is AutoSpriteControlBase c)
+        {
+            c.scriptWithMethodToInvoke = target;
+            c.methodToInvoke = method ?? "";
+        }
         return control;
     }
 
     static UIButton Button(Transform parent, string name, MonoBehaviour target = null, string method = "")
     {
         return Control<UIButton>(parent, name, target, method);
+    }
+
+    static UIProgressBar Bar(Transform parent, string name)
+    {
+        UIProgressBar bar = Node(parent, name).AddComponent<UIProgressBar>();
+        bar.gameObject.AddComponent<MeshRenderer>();
+        return bar;
     }
 
     static PackedSprite Sprite(Transform parent, string name)
@@ -108,7 +118,9 @@ public static class Scene
         EngineHost.RegisterPrefab("ShopFrame", shopFrame);
 
         leaderboardItem = new GameObject("LeaderboardItem");
-        leaderboardItem.AddComponent<UIListItemContainer>();
+        UIListItemContainer container = leaderboardItem.AddComponent<UIListItemContainer>();
+        container.width = 8f;
+        container.height = 0.4f;
         Text(leaderboardItem.transform, "Index");
         Text(leaderboardItem.transform, "Name").gameObject.AddComponent<TextScaler>();
         Text(leaderboardItem.transform, "Hiscore");
@@ -269,9 +281,12 @@ public static class Scene
         LeaderboardGUI boardGui = board.gameObject.AddComponent<LeaderboardGUI>();
         boardGui.leaderboardItem = leaderboardItem;
         LeaderboardList = Node(board, "List").AddComponent<UIScrollList>();
-        LeaderboardList.viewableArea = new Vector2(8f, 3f);
-        LeaderboardList.itemSpacing = 0.1f;
-        Node(board, "Loading").AddComponent<LoadingCircle>();
+        // Seven rows on screen.
+        LeaderboardList.viewableArea = new Vector2(8f, 3.15f);
+        LeaderboardList.itemSpacing = 0.05f;
+        GameObject boardLoading = Node(board, "Loading");
+        boardLoading.AddComponent<LoadingCircle>();
+        boardLoading.SetActive(false);
         Transform topMe = Button(center, "But_MyAndTopScore", gui, "ToggleMyAndTopScore").transform;
         Text(topMe, "Info", "TOP");
         Transform weekly = Node(center, "WeeklyFrame").transform;
@@ -296,7 +311,7 @@ public static class Scene
         Text(left, "TheirsNickLabel").gameObject.AddComponent<TextScaler>();
         Transform down = Node(left, "Down").transform;
         Text(down, "MeNickLabel").gameObject.AddComponent<TextScaler>();
-        Control<UIProgressBar>(down, "CompetitionProgressBar", null, null);
+        Bar(down, "CompetitionProgressBar").width = 9f;
         left.gameObject.AddComponent<PlayerPassing>();
         Transform right = Node(hud, "Right").transform;
         Place(right, ScreenPlacement.ScreenAlignHorizontal.Right, ScreenPlacement.ScreenAlignVertical.Top);
@@ -336,7 +351,7 @@ public static class Scene
         Text(Node(repair, "CoinsVersion").transform, "price");
         Text(frame, "CurrentLabel");
         Text(frame, "MaxLabel");
-        Control<UIProgressBar>(frame, "ProgressBar", null, null);
+        Bar(frame, "ProgressBar");
         Button(frame, "But_Dismiss", gui, "DismissSaveMe");
 
         // Summary (game over).
@@ -367,17 +382,23 @@ public static class Scene
         Control<UIRadioBtn>(radio, "Ships", gui, "ShipsPanel");
         Control<UIRadioBtn>(radio, "Shop", gui, "ShopPanel");
         Transform coinsTab = Panel(shopPanel, "CoinsPanel");
-        Button(coinsTab, "Button", gui, "FreeCoins");
+        Text(Button(coinsTab, "Button", gui, "FreeCoins").transform, "Text", "FREE COINS");
         Transform shipsTab = Panel(shopPanel, "ShipsPanel", true);
-        Button(shipsTab, "Button", gui, "FreeShips");
+        Text(Button(shipsTab, "Button", gui, "FreeShips").transform, "Text", "FREE SHIPS");
         Transform shopTab = Panel(shopPanel, "ShopPanel", true);
-        Button(shopTab, "Button", gui, "GoldenFont");
+        Text(Button(shopTab, "Button", gui, "GoldenFont").transform, "Text", "GOLDEN FONT");
         for (int i = 1; i <= 6; i++)
         {
             Node(coinsTab, "Item" + i);
             Node(shipsTab, "Item" + i);
             GameObject slot = Node(shopTab, "Item" + i);
-            if (i <= 2) MakeShopFrame(slot.transform);
+            if (i <= 2)
+            {
+                // The free ships and free coins items, filled in the scene.
+                ShopItem free = MakeShopFrame(slot.transform).GetComponent<ShopItem>();
+                free.itemName = i == 1 ? "Free Ships" : "Free Coins";
+                free.price = "Watch Ad";
+            }
         }
         Button(shopPanel, "But_Restore", gui, "RestorePurchases");
         Button(shopPanel, "But_Back", gui, "MainMenu");
@@ -427,7 +448,7 @@ public static class Scene
         Node(offer, "IconParent");
         Text(Node(offer, "VioletSticker").transform, "Text1");
         Text(Button(offer, "BuyButton").transform, "Price");
-        Button(offer, "AdButton");
+        Text(Button(offer, "AdButton").transform, "Text", "WATCH AD");
         Button(offer, "But_Close", gui, "MainMenu");
         offer.gameObject.AddComponent<SpecialOfferController>();
     }

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public float length;
         public AudioClip(string name, float length) { this.name = name; this.length = length; }
-        public static AudioClip Create(string name, float length) { return new AudioClip(name, length); }
     }
 
     public class AudioSource : Behaviour
@@ -28,7 +27,6 @@ namespace UnityEngine
 
     public class AnimationState
     {
-        public string name;
         public float speed = 1f;
     }
 
@@ -40,7 +38,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!states.TryGetValue(name, out AnimationState s)) states[name] = s = new AnimationState { name = name };
+                if (!states.TryGetValue(name, out AnimationState s)) states[name] = s = new AnimationState();
                 return s;
             }
         }

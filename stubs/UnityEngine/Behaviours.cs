@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Behaviour, MonoBehaviour (life cycle, coroutines,
-// Invoke) and the coroutine yield objects.
+// Stand-in for the Unity engine (UnityEngine): Behaviour, MonoBehaviour (life cycle and
+// coroutines) and the coroutine yield objects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +25,6 @@ namespace UnityEngine
     {
         [NoCopy] internal bool awoken, started, enableCalled;
         [NoCopy] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        [NoCopy] internal readonly List<KeyValuePair<string, float>> invokes = new List<KeyValuePair<string, float>>();
 
         internal void DoAwake()
         {
@@ -62,11 +61,6 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines) c.done = true;
             coroutines.Clear();
         }
-
-        public void Invoke(string methodName, float time)
-        {
-            invokes.Add(new KeyValuePair<string, float>(methodName, Time.time + time));
-        }
     }
 
     public class YieldInstruction { }
@@ -81,7 +75,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal string methodName;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal object waitingFor;
         internal float resumeAt;
         internal int steppedFrame;
@@ -89,7 +83,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
-            var c = new Coroutine { owner = owner, methodName = methodName };
+            var c = new Coroutine { owner = owner, methodName = methodName, routine = routine };
             if (!owner.gameObject.activeInHierarchy)
             {
                 // As in the engine: an inactive object runs no coroutines.
@@ -103,39 +97,31 @@ namespace UnityEngine
                 c.done = true;
                 return c;
             }
-            c.stack.Push(routine);
             owner.coroutines.Add(c);
             c.Step();
             return c;
         }
 
+        // null, a number or false wait for the next frame; WaitForSeconds for game time; a WWW
+        // until it is done.
         internal bool Ready()
         {
             if (done || steppedFrame == Time.frameCount) return false;
-            switch (waitingFor)
-            {
-                case WaitForSeconds _: return Time.time >= resumeAt;
-                case Coroutine c: return c.done;
-                case WWW w: return w.isDone;
-                default: return true;
-            }
+            if (waitingFor is WaitForSeconds) return Time.time >= resumeAt;
+            if (waitingFor is WWW w) return w.isDone;
+            return true;
         }
 
         internal void Step()
         {
             steppedFrame = Time.frameCount;
-            waitingFor = null;
-            while (!done && stack.Count > 0)
+            bool more;
+            try { more = routine.MoveNext(); }
+            catch (Exception e) { Debug.LogError(e); more = false; }
+            if (more && !done)
             {
-                IEnumerator top = stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogError(e); break; }
-                if (!more) { stack.Pop(); continue; }
-                object y = top.Current;
-                if (y is IEnumerator nested) { stack.Push(nested); continue; }
-                waitingFor = y;
-                if (y is WaitForSeconds w) resumeAt = Time.time + w.seconds;
+                waitingFor = routine.Current;
+                if (waitingFor is WaitForSeconds w) resumeAt = Time.time + w.seconds;
                 return;
             }
             done = true;

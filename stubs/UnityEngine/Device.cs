@@ -10,8 +10,8 @@ namespace UnityEngine
     {
         public static float timeScale = 1f;
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
+        internal static float time;
+        internal static int frameCount;
     }
 
     public enum KeyCode { None, Escape, JoystickButton0, JoystickButton1, JoystickButton7 }
@@ -26,11 +26,7 @@ namespace UnityEngine
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
     }
 
-    public enum ScreenOrientation
-    {
-        Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation,
-        Landscape = LandscapeLeft
-    }
+    public enum ScreenOrientation { Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, Landscape = LandscapeLeft }
 
     public static class Screen
     {

@@ -53,21 +53,26 @@ namespace UnityEngine
     internal static class Engine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
+        // Every behaviour and collider, in the order they were added.
+        internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        internal static readonly List<Collider> colliders = new List<Collider>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<KeyCode> pressed = new List<KeyCode>();
         internal static bool loaded;
         private static HashSet<(Collider, Collider)> overlaps = new HashSet<(Collider, Collider)>();
 
-        // Every behaviour on an active scene object, in creation order.
-        internal static List<MonoBehaviour> Behaviours()
+        internal static void Add(GameObject g, Component c)
         {
-            var list = new List<MonoBehaviour>();
-            foreach (GameObject g in objects.ToArray())
-                if (g.InScene && g.activeInHierarchy)
-                    foreach (Component c in g.components)
-                        if (c is MonoBehaviour m && !m.destroyed) list.Add(m);
-            return list;
+            c.go = g;
+            g.components.Add(c);
+            if (c is MonoBehaviour m) behaviours.Add(m);
+            if (c is Collider col) colliders.Add(col);
         }
+
+        internal static bool Alive(Component c) { return !c.destroyed && c.go.InScene && c.go.activeInHierarchy; }
+
+        // Every behaviour on an active scene object.
+        internal static List<MonoBehaviour> Behaviours() { return behaviours.FindAll(Alive); }
 
         internal static void Collect(Transform t, List<GameObject> into, Func<GameObject, bool> filter)
         {
@@ -78,7 +83,7 @@ namespace UnityEngine
         internal static void AwakeObject(GameObject g)
         {
             foreach (Component c in g.components.ToArray())
-                if (c is MonoBehaviour m && !m.destroyed && loaded && g.InScene && g.activeInHierarchy) m.DoAwake();
+                if (c is MonoBehaviour m && loaded && Alive(m)) m.DoAwake();
         }
 
         internal static void AwakeHierarchy(Transform root)
@@ -138,48 +143,37 @@ namespace UnityEngine
             Input.down.UnionWith(pressed);
             pressed.Clear();
 
-            foreach (MonoBehaviour m in Behaviours())
+            // Behaviours added during the frame start in the next one.
+            MonoBehaviour[] frame = behaviours.ToArray();
+            foreach (MonoBehaviour m in frame)
                 if (m.awoken && !m.started && m.enabled && Alive(m))
                 {
                     m.started = true;
                     Send(m, "Start", null);
                 }
-            foreach (MonoBehaviour m in Behaviours())
+            foreach (MonoBehaviour m in frame)
                 if (m.started && m.enabled && Alive(m)) Send(m, "Update", null);
             CheckTriggers();
-            foreach (MonoBehaviour m in Behaviours())
+            foreach (MonoBehaviour m in frame)
                 foreach (Coroutine c in m.coroutines.ToArray())
                     if (Alive(m) && c.Ready()) c.Step();
-            foreach (MonoBehaviour m in Behaviours())
-                for (int i = 0; i < m.invokes.Count; i++)
-                {
-                    var inv = m.invokes[i];
-                    if (inv.Value > Time.time || !Alive(m)) continue;
-                    m.invokes.RemoveAt(i--);
-                    Send(m, inv.Key, null);
-                }
-            foreach (MonoBehaviour m in Behaviours())
+            foreach (MonoBehaviour m in frame)
                 if (m.started && m.enabled && Alive(m)) Send(m, "LateUpdate", null);
             DestroyQueued();
         }
 
-        private static bool Alive(MonoBehaviour m) { return !m.destroyed && m.gameObject.InScene && m.gameObject.activeInHierarchy; }
-
         private static void CheckTriggers()
         {
-            var colliders = new List<Collider>();
-            foreach (GameObject g in objects)
-                if (g.InScene && g.activeInHierarchy)
-                    foreach (Component c in g.components)
-                        if (c is Collider col && col.enabled && !col.destroyed) colliders.Add(col);
-            var boxes = colliders.ToDictionary(c => c, c => c.bounds);
+            List<Collider> live = colliders.FindAll(c => c.enabled && Alive(c));
+            var boxes = new Dictionary<Collider, Bounds>();
+            Func<Collider, Bounds> box = c => boxes.TryGetValue(c, out Bounds b) ? b : boxes[c] = c.bounds;
             var now = new HashSet<(Collider, Collider)>();
-            for (int i = 0; i < colliders.Count; i++)
-                for (int j = i + 1; j < colliders.Count; j++)
+            for (int i = 0; i < live.Count; i++)
+                for (int j = i + 1; j < live.Count; j++)
                 {
-                    Collider a = colliders[i], b = colliders[j];
-                    if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject) continue;
-                    if (!Overlap(boxes[a], boxes[b])) continue;
+                    Collider a = live[i], b = live[j];
+                    if (!a.isTrigger && !b.isTrigger || a.go == b.go) continue;
+                    if (!Overlap(box(a), box(b))) continue;
                     now.Add((a, b));
                     if (overlaps.Contains((a, b))) continue;
                     SendTrigger(a, b);
@@ -196,15 +190,16 @@ namespace UnityEngine
 
         private static void SendTrigger(Collider to, Collider other)
         {
-            if (to.destroyed || !to.gameObject.activeInHierarchy) return;
-            foreach (Component c in to.gameObject.components.ToArray())
+            if (!Alive(to)) return;
+            foreach (Component c in to.go.components.ToArray())
                 if (c is MonoBehaviour m && !m.destroyed) Send(m, "OnTriggerEnter", other);
         }
 
-        private static void Stop(Component c)
+        private static void Remove(Component c)
         {
             c.destroyed = true;
-            if (c is MonoBehaviour m) { m.StopAllCoroutines(); m.RefreshEnabled(); }
+            if (c is MonoBehaviour m) { behaviours.Remove(m); m.StopAllCoroutines(); m.RefreshEnabled(); }
+            if (c is Collider col) colliders.Remove(col);
         }
 
         private static void DestroyQueued()
@@ -219,12 +214,12 @@ namespace UnityEngine
                     g.transform.SetParentRaw(null);
                     foreach (GameObject x in list)
                     {
-                        foreach (Component c in x.components) Stop(c);
+                        foreach (Component c in x.components) Remove(c);
                         x.destroyed = true;
                         objects.Remove(x);
                     }
                 }
-                else if (o is Component c) { Stop(c); c.gameObject.components.Remove(c); }
+                else if (o is Component c) { Remove(c); c.go.components.Remove(c); }
                 else o.destroyed = true;
             }
             destroyQueue.Clear();

@@ -25,7 +25,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return transform_; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return activeSelf_; } }
         public bool activeInHierarchy
         {
@@ -53,33 +52,32 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-        public Component AddComponent(Type type)
+        internal Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes<RequireComponent>(true))
                 if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             Component c = (Component)Activator.CreateInstance(type);
-            c.go = this;
-            components.Add(c);
+            Engine.Add(this, c);
             if (c is MonoBehaviour m && Engine.loaded && InScene && activeInHierarchy) m.DoAwake();
             return c;
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (Component c in components)
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public T[] GetComponents<T>()
+        internal T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (Component c in components)
                 if (!c.destroyed && c is T t) list.Add(t);
             return list.ToArray();
         }
-        public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-        public Component GetComponentInChildren(Type type)
+        internal T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
+        internal Component GetComponentInChildren(Type type)
         {
             if (!activeInHierarchy) return null;
             Component c = GetComponent(type);
@@ -91,28 +89,21 @@ namespace UnityEngine
             }
             return null;
         }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        internal T[] GetComponentsInChildren<T>()
         {
             var objects = new List<GameObject>();
-            Engine.Collect(transform_, objects, g => includeInactive || g.activeInHierarchy);
+            Engine.Collect(transform_, objects, g => g.activeInHierarchy);
             var list = new List<T>();
             foreach (GameObject g in objects) list.AddRange(g.GetComponents<T>());
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null); }
+        // To every behaviour on the object, private methods too, with or without the argument.
         public void SendMessage(string methodName, object value)
         {
             foreach (Component c in components.ToArray())
                 if (c is MonoBehaviour && !c.destroyed) Engine.Send(c, methodName, value);
         }
-
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
 
         public static GameObject Find(string name)
         {
@@ -140,22 +131,15 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
         public override string name { get { return go.name; } set { go.name = value; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public void SendMessage(string methodName) { go.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-
-        public Renderer renderer { get { return go.renderer; } }
-        public Collider collider { get { return go.collider; } }
-        public AudioSource audio { get { return go.audio; } }
-        public Animation animation { get { return go.animation; } }
-        public Camera camera { get { return go.camera; } }
+        public Renderer renderer { get { return go.GetComponent<Renderer>(); } }
+        public Collider collider { get { return go.GetComponent<Collider>(); } }
+        public AudioSource audio { get { return go.GetComponent<AudioSource>(); } }
+        public Animation animation { get { return go.GetComponent<Animation>(); } }
+        public Camera camera { get { return go.GetComponent<Camera>(); } }
     }
 }

@@ -40,7 +40,7 @@ namespace UnityEngine
             foreach (GameObject go in Engine.objects)
                 if (go.InScene && go.activeInHierarchy)
                     foreach (Component c in go.components)
-                        if (type.IsInstanceOfType(c)) return c;
+                        if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
 
@@ -80,8 +80,7 @@ namespace UnityEngine
             {
                 if (comp is Transform) continue;
                 Component n = (Component)Activator.CreateInstance(comp.GetType(), true);
-                n.go = c;
-                c.components.Add(n);
+                Engine.Add(c, n);
                 map[comp] = n;
             }
             foreach (Transform child in source.children)

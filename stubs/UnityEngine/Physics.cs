@@ -9,16 +9,18 @@ namespace UnityEngine
 
         internal virtual Bounds LocalBox { get { return new Bounds(Vector3.zero, Vector3.zero); } }
 
-        public Bounds bounds
+        // The world box: the local box through the transform, grown to be axis-aligned.
+        internal Bounds bounds
         {
             get
             {
                 Bounds b = LocalBox;
-                Vector3 e = b.extents;
-                var corners = new Vector3[8];
-                for (int i = 0; i < 8; i++)
-                    corners[i] = b.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-                return Engine.WorldBox(transform, corners);
+                Vector3 e = Vector3.Scale(b.extents, transform.lossyScale);
+                Quaternion r = transform.rotation;
+                Vector3 x = r * new Vector3(e.x, 0f, 0f), y = r * new Vector3(0f, e.y, 0f), z = r * new Vector3(0f, 0f, e.z);
+                Vector3 size = new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x),
+                    Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y), Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z)) * 2f;
+                return new Bounds(transform.TransformPoint(b.center), size);
             }
         }
     }

@@ -9,9 +9,6 @@ namespace UnityEngine
         public bool enabled = true;
         private Material material_;
         [NoCopy] private bool ownMaterial;
-        // Set by a component that knows its drawn size better than a mesh (e.g. a text): the
-        // world bounds' size, centred on the transform's position.
-        public Vector3? boundsSizeOverride;
 
         public Material sharedMaterial
         {
@@ -33,9 +30,8 @@ namespace UnityEngine
         {
             get
             {
-                if (boundsSizeOverride.HasValue) return new Bounds(transform.position, boundsSizeOverride.Value);
                 MeshFilter filter = GetComponent<MeshFilter>();
-                Mesh mesh = filter == null ? null : filter.sharedMesh;
+                Mesh mesh = filter == null ? null : filter.mesh;
                 if (mesh == null || mesh.vertices.Length == 0) return new Bounds(transform.position, Vector3.zero);
                 return Engine.WorldBox(transform, mesh.vertices);
             }
@@ -46,12 +42,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh sharedMesh;
-        public Mesh mesh
-        {
-            get { return sharedMesh; }
-            set { sharedMesh = value; }
-        }
+        public Mesh mesh;
     }
 
     public class Mesh : Object
@@ -60,17 +51,6 @@ namespace UnityEngine
         public int[] triangles = new int[0];
         public Vector2[] uv = new Vector2[0];
         public Color[] colors = new Color[0];
-
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-                Vector3 min = vertices[0], max = vertices[0];
-                foreach (Vector3 v in vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
     }
 
     public class Material : Object
@@ -78,34 +58,26 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
-        public Texture mainTexture;
 
         public Material() { }
         public Material(Material source)
         {
             name = source.name;
-            mainTexture = source.mainTexture;
             colors = new Dictionary<string, Color>(source.colors);
             floats = new Dictionary<string, float>(source.floats);
             vectors = new Dictionary<string, Vector4>(source.vectors);
         }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Color GetColor(string propertyName) { return colors.TryGetValue(propertyName, out Color c) ? c : Color.white; }
         public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
         public float GetFloat(string propertyName) { return floats.TryGetValue(propertyName, out float f) ? f : 0f; }
         public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
-        public Vector4 GetVector(string propertyName) { return vectors.TryGetValue(propertyName, out Vector4 v) ? v : Vector4.zero; }
         public void SetVector(string propertyName, Vector4 vector) { vectors[propertyName] = vector; }
     }
 
-    public class Texture : Object
+    public class Texture2D : Object
     {
         public int width, height;
-    }
-
-    public class Texture2D : Texture
-    {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 

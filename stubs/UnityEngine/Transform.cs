@@ -17,20 +17,17 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parent_; }
-            set { SetParent(value, true); }
-        }
-
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-        public void SetParent(Transform newParent, bool worldPositionStays)
-        {
-            Vector3 p = position, s = lossyScale;
-            Quaternion r = rotation;
-            SetParentRaw(newParent);
-            if (!worldPositionStays) return;
-            position = p;
-            rotation = r;
-            Vector3 ps = parent_ == null ? Vector3.one : parent_.lossyScale;
-            localScale = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
+            set
+            {
+                // As in the engine, the world position, rotation and scale stay.
+                Vector3 p = position, s = lossyScale;
+                Quaternion r = rotation;
+                SetParentRaw(value);
+                position = p;
+                rotation = r;
+                Vector3 ps = parent_ == null ? Vector3.one : parent_.lossyScale;
+                localScale = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
+            }
         }
 
         internal void SetParentRaw(Transform newParent)
@@ -40,7 +37,7 @@ namespace UnityEngine
             if (newParent != null) newParent.children.Add(this);
         }
 
-        public Transform root { get { return parent_ == null ? this : parent_.root; } }
+        internal Transform root { get { return parent_ == null ? this : parent_.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
@@ -69,29 +66,23 @@ namespace UnityEngine
             get { return parent_ == null ? localRotation : parent_.rotation * localRotation; }
             set { localRotation = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value; }
         }
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get { return parent_ == null ? localScale : Vector3.Scale(parent_.lossyScale, localScale); }
         }
         public Vector3 eulerAngles
         {
             get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
 
         public void Rotate(Vector3 eulerAngles) { localRotation = localRotation * Quaternion.Euler(eulerAngles); }
 
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = localPosition + localRotation * Vector3.Scale(localScale, p);
             return parent_ == null ? local : parent_.TransformPoint(local);
         }
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             if (parent_ != null) p = parent_.InverseTransformPoint(p);
             Vector3 v = Quaternion.Inverse(localRotation) * (p - localPosition);
