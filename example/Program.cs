@@ -31,12 +31,24 @@ public static class Program
             {
                 Console.WriteLine("bad command: " + line);
             }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("[host] exception: " + (e.InnerException ?? e));
+            }
         }
     }
 
+    // One frame; a script's exception is reported (on standard error) and the game goes on.
     static void Frame()
     {
-        EngineHost.RunFrame();
+        try
+        {
+            EngineHost.RunFrame();
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine("[host] exception in a frame: " + (e.InnerException ?? e));
+        }
     }
 
     static void Frames(int count)
@@ -107,7 +119,12 @@ public static class Program
                 EngineHost.SendApplicationPause(false);
                 break;
             case "orientation":
-                EngineHost.SetOrientation(Enum.Parse<ScreenOrientation>(words[1]));
+                // Turning the device swaps the screen's sides.
+                ScreenOrientation orientation = Enum.Parse<ScreenOrientation>(words[1]);
+                bool portrait = orientation == ScreenOrientation.Portrait || orientation == ScreenOrientation.PortraitUpsideDown;
+                int small = Math.Min(Screen.width, Screen.height), large = Math.Max(Screen.width, Screen.height);
+                EngineHost.SetScreen(portrait ? small : large, portrait ? large : small, Screen.dpi);
+                EngineHost.SetOrientation(orientation);
                 break;
             default:
                 Console.WriteLine("unknown command: " + words[0]);

@@ -44,24 +44,22 @@ public static class Scene
         return Node(parent, name, hidden ? 100 : 0).transform;
     }
 
-    static SpriteText Text(Transform parent, string name, string text = "", float y = 0)
+    static SpriteText Text(Transform parent, string name, string text = "")
     {
-        SpriteText st = Node(parent, name, 0, y).AddComponent<SpriteText>();
+        SpriteText st = Node(parent, name).AddComponent<SpriteText>();
         st.Text = text;
         return st;
     }
 
-    static T Control<T>(Transform parent, string name, MonoBehaviour target, string method) where T : Component
+    // A control with its renderer and collider, tapped to call method on target.
+    static T Control<T>(Transform parent, string name, MonoBehaviour target, string method) where T : AutoSpriteControlBase
     {
         GameObject go = Node(parent, name);
-        if (go.GetComponent<Renderer>() == null) go.AddComponent<MeshRenderer>();
+        go.AddComponent<MeshRenderer>();
         go.AddComponent<BoxCollider>();
         T control = go.AddComponent<T>();
-        if (control is AutoSpriteControlBase c)
-        {
-            c.scriptWithMethodToInvoke = target;
-            c.methodToInvoke = method ?? "";
-        }
+        control.scriptWithMethodToInvoke = target;
+        control.methodToInvoke = method ?? "";
         return control;
     }
 
@@ -79,16 +77,14 @@ public static class Scene
 
     static PackedSprite Sprite(Transform parent, string name)
     {
-        PackedSprite s = Node(parent, name).AddComponent<PackedSprite>();
-        if (s.GetComponent<Renderer>() == null) s.gameObject.AddComponent<MeshRenderer>();
-        return s;
+        GameObject go = Node(parent, name);
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<PackedSprite>();
     }
 
     static UISlider Slider(Transform parent)
     {
-        GameObject go = Node(parent, "Slider");
-        go.AddComponent<BoxCollider>();
-        return go.AddComponent<UISlider>();
+        return Control<UISlider>(parent, "Slider", null, null);
     }
 
     static AudioSource Sound(Transform parent, string name, float length)
@@ -105,7 +101,7 @@ public static class Scene
 
     // ---------- prefabs ----------
 
-    static GameObject leaderboardItem, shopFrame, loadingCircle;
+    static GameObject leaderboardItem, loadingCircle;
 
     static void BuildPrefabs()
     {
@@ -114,8 +110,7 @@ public static class Scene
         loadingCircle.AddComponent<LoadingCircle>();
         EngineHost.RegisterPrefab("LoadingCircle", loadingCircle);
 
-        shopFrame = MakeShopFrame(null);
-        EngineHost.RegisterPrefab("ShopFrame", shopFrame);
+        EngineHost.RegisterPrefab("ShopFrame", MakeShopFrame(null));
 
         leaderboardItem = new GameObject("LeaderboardItem");
         UIListItemContainer container = leaderboardItem.AddComponent<UIListItemContainer>();
@@ -427,9 +422,10 @@ public static class Scene
             Text(row, "Name");
             Text(row, "Score");
             Text(row, "Reward");
-            Text(row, "And", "(Android)");
-            Text(row, "App", "(iOS)");
-            Text(row, "MeFrame", "(me)");
+            // Shown by the game on the rows that it fills.
+            Text(row, "And", "(Android)").gameObject.SetActive(false);
+            Text(row, "App", "(iOS)").gameObject.SetActive(false);
+            Text(row, "MeFrame", "(me)").gameObject.SetActive(false);
         }
         Button(rewards, "But_OK", gui, "MainMenu");
 
@@ -476,6 +472,8 @@ public static class Scene
         music.ingameMusic = new AudioClip("IngameMusic", 120f);
         cam.AddComponent<Pilot>();
         cam.AddComponent<CollisionDetector>();
+        // The ship's trigger box is 2 deep and an obstacle's (or a coin's) 1, so that at the top
+        // speed (150 a second, 2.5 a frame) nothing passes the ship between two frames.
         BoxCollider box = cam.GetComponent<BoxCollider>();
         box.isTrigger = true;
         box.size = new Vector3(0.1f, 0.1f, 2f);
