@@ -14,6 +14,9 @@ public static class Program
         // The loading screen: at most 10 s of game time.
         for (int i = 0; i < 600 && GameController.instance.gameState == GameState.Loading && !EngineHost.QuitRequested; i++)
             Frame();
+        // The first frame of the main menu: objects the loading woke (the obstacle spawner) start
+        // before the player's first action, as on a device.
+        Frame();
         string line;
         while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
         {

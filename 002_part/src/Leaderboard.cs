@@ -118,6 +118,9 @@ public class Leaderboard
 
                     if (myLocalPosition == -1 || myLocalPosition > myRemotePosition)
                     {
+                        // The row moves up to its server rank; the slot it leaves is downloaded again.
+                        if (myLocalPosition != -1)
+                            scores[myLocalPosition] = emptyScore;
                         myLocalPosition = position;
                         // The index is capped at the last element, so this cannot go out of range
                         // even if ExpandTo did not reach it.

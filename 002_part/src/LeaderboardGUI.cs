@@ -290,7 +290,7 @@ public class LeaderboardGUI : MonoBehaviour
                 my_displayed_index = Mathf.Clamp(my_displayed_index, 3, leaderboard.Count - 4);
             }
 
-            list.ScrollToItem(my_displayed_index, 0);
+            list.ScrollToItem(my_displayed_index - firstDisplayed, 0);
         }
     }
 

@@ -32,6 +32,8 @@ public class LifeCountdown : MonoBehaviour {
                     lc.gameObject.SetActive(false);
                 }
                 yield return false;
+            } else {
+                foreach(SpriteText lc in lifecounters) lc.gameObject.SetActive(true);
             }
             foreach(SpriteText st in lifecounters) {
                 st.Text = string.Format("({0}:{1:00})", timeToLife.Minutes, timeToLife.Seconds);

@@ -79,21 +79,19 @@ public class PlayerPassing : MonoBehaviour {
     Score ChooseNewOpponent() {
         float acceleration = tube.acceleration;
         int current_time = UserProfile.DisplayValueForSpeed(tube.displaySpeed);
-        int my_position = ld.PositionForMyScore(current_time) - 1; // dont pass your own clone, it makes no sense
-        if(my_position == 0) return null;
-        int next_ld_pos = my_position - 1; 
+        int next_ld_pos = ld.PositionForMyScore(current_time) - 1; // the row just above my current score; my own row is skipped
         float timeForDeath = 0;
 
         while(next_ld_pos > 0) {
             Score opponent = ld[next_ld_pos];
             float opponent_real_speed = UserProfile.SpeedForDisplayValue(opponent.score);
             timeForDeath = (opponent_real_speed - tube.UnpausedSpeed) / acceleration;
-            if(timeForDeath < minTimeToChosenPlayer) --next_ld_pos;
+            if(timeForDeath < minTimeToChosenPlayer || opponent.IsMe) --next_ld_pos;
             else break;
         }
         if(next_ld_pos >= 0) {
             Score opp = ld[next_ld_pos];
-            if(opp.playerId < 0) return null;
+            if(opp.playerId < 0 || opp.IsMe || opp.score <= current_time) return null;
             return opp;
         }
         return null;

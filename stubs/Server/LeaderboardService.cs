@@ -71,6 +71,13 @@ class LeaderboardService
                 case "getTop10":
                     // the tournament results: the top ten of the week that ended last
                     return Answer(ranking.Count, Rows(Ranking(week.AddDays(-7)), 0, 10));
+
+                case "endWeek":
+                    // Test-only, the game never calls it: ends the week now, so this week's bests
+                    // become last week's (the tournament results).
+                    bests[week.AddDays(-7)] = WeekBests(week);
+                    bests.Remove(week);
+                    return Answer(0, new JsonObject());
             }
             return "{\"ok\":0}";
         }
