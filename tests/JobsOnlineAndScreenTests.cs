@@ -95,7 +95,7 @@ public class JobsOnlineAndScreenTests
     }
 
     [Fact]
-    public void Job10_RetryAfterNetworkFailure()
+    public async Task Job10_RetryAfterNetworkFailure()
     {
         // The game's hosts point at a closed port; the server comes up there once the nick is saved.
         GameServer closed = new GameServer();
@@ -107,7 +107,7 @@ public class JobsOnlineAndScreenTests
         using Process server = Process.Start(Host.Dotnet(Host.Dll(Path.Combine("stubs", "Server"), "Server"), closed.Port.ToString(), "."));
         try
         {
-            string[] s = Shows(run.Result);
+            string[] s = Shows(await run);
             Assert.DoesNotContain(Rows(s[0], Board), r => r.EndsWith(" me"));
             Assert.Equal(new[] { "1 ann 0 Android me" }, Rows(s[1], Board));
         }

@@ -157,6 +157,21 @@ public class RulesTests
         Assert.Equal(hit, (bool)check.Invoke(detector, new object[] { obstacle.transform }));
     }
 
+    // ----- The editor's cross-hair gizmo (job 22): three magenta lines through the object -----
+
+    [Fact]
+    public void CrossHairGizmo()
+    {
+        CrossHair crossHair = new GameObject("CrossHair").AddComponent<CrossHair>();
+        crossHair.transform.position = new Vector3(1, 2, 3);
+        Gizmos.Lines.Clear();
+        typeof(CrossHair).GetMethod("OnDrawGizmos", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(crossHair, null);
+        Assert.Equal(3, Gizmos.Lines.Count);
+        Assert.All(Gizmos.Lines, l => Assert.Equal(Color.magenta, l.color));
+        Assert.All(Gizmos.Lines, l => Assert.Equal(0.2f, (l.to - l.from).magnitude, 4));
+        Assert.All(Gizmos.Lines, l => Assert.True(((l.to + l.from) / 2 - new Vector3(1, 2, 3)).magnitude < 1e-5f));
+    }
+
     // ----- Ship recovery (3 ships by default, one back every 600 s) -----
 
     static void SetLives(int lives, double clockSecondsFromNow, bool disabled = false)

@@ -12,7 +12,6 @@ public abstract class SpriteRoot : MonoBehaviour
 
 	public Color Color
 	{
-		get { return color; }
 		set { SetColor(value); }
 	}
 

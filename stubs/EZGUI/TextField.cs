@@ -26,11 +26,6 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 		get { return content; }
 	}
 
-	public string Text
-	{
-		get { return content; }
-	}
-
 	private void Awake()
 	{
 		GameObject caret = new GameObject(name + " - caret");

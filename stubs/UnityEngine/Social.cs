@@ -56,7 +56,7 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IAchievement
     {
-        string id { get; set; }
+        string id { get; }
         bool completed { get; }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Vector3.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -65,10 +64,5 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Vector3 && this == (Vector3)other; }
 
         public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() << 2 ^ z.GetHashCode() >> 2; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-        }
     }
 }

@@ -15,7 +15,5 @@ namespace UnityEngine
             this.z = z;
             this.w = w;
         }
-
-        public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
     }
 }
