@@ -83,15 +83,18 @@ public class JobsMenusAndRunsTests
     {
         using var server = new GameServer();
         HostResult r = Host.Run("tap GUICamera/Login/TextField\ntype Ab$\nshow\ntap GUICamera/Login/Frame/But_OK\n"
-            + "tap GUICamera/Login/TextField\ntype Abc!\nshow\ntap GUICamera/Login/Frame/But_OK\nwait 1\nshow\n", server);
+            + "tap GUICamera/Login/TextField\ntype Abc!\nshow\nkey Return\ntap GUICamera/Login/TextField\ntype Abc\nshow\n"
+            + "tap GUICamera/Login/Frame/But_OK\nwait 1\nshow\n", server);
         string[] s = Shows(r.Out);
         Assert.Contains("[field] GUICamera/Login/TextField: Ab\n", s[0]);
         Assert.False(Enabled(s[0], "Login/Frame/But_OK"));
         Assert.Contains("tap ignored: GUICamera/Login/Frame/But_OK", r.Out);
         Assert.Contains("[field] GUICamera/Login/TextField: Abc\n", s[1]);
         Assert.True(Enabled(s[1], "Login/Frame/But_OK"));
-        Assert.Null(Text(s[2], "Login/Title"));
-        Assert.Equal("Abc", Text(s[2], Row));
+        // Committed with the keyboard's Done: the next focus starts from empty.
+        Assert.Contains("[field] GUICamera/Login/TextField: Abc\n", s[2]);
+        Assert.Null(Text(s[3], "Login/Title"));
+        Assert.Equal("Abc", Text(s[3], Row));
         Assert.Equal("Abc", Pref(r.DataDir, "Nick"));
         string id = Pref(r.DataDir, "PlayerId");
         Assert.NotEqual("0", id ?? "0");

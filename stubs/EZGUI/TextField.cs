@@ -1,5 +1,6 @@
 // Stand-in for the EZ GUI library: the text field. It takes the focus when tapped, receives typed text
-// (UIManager.Type) through its validation delegate and has a child caret "<name> - caret" with a renderer.
+// (UIManager.Type) through its validation delegate, is committed by the Done key (UIManager) and has
+// a child caret "<name> - caret" with a renderer.
 using UnityEngine;
 
 public interface IKeyFocusable
@@ -60,6 +61,12 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 	{
 		if (focusDelegate != null)
 			focusDelegate(this);
+	}
+
+	internal void Commit()
+	{
+		if (commitDelegate != null)
+			commitDelegate(this);
 	}
 
 	internal void LoseFocus()

@@ -18,6 +18,17 @@ public class UIManager : MonoBehaviour
 		instance = this;
 	}
 
+	// The keyboard's Done key (the host's `key Return`) commits the focused text field.
+	private void Update()
+	{
+		if (focused != null && Input.GetKeyDown(KeyCode.Return))
+		{
+			UITextField field = focused;
+			focused = null;
+			field.Commit();
+		}
+	}
+
 	public void SetNonUIHitDelegate(PointerInfoDelegate del)
 	{
 		nonUIHitDelegate = del;

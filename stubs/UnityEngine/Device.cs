@@ -14,7 +14,7 @@ namespace UnityEngine
         internal static int frameCount;
     }
 
-    public enum KeyCode { Escape, JoystickButton0, JoystickButton1, JoystickButton7 }
+    public enum KeyCode { Escape, Return, JoystickButton0, JoystickButton1, JoystickButton7 }
 
     public static class Input
     {
