@@ -3,7 +3,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Xunit;
 
 public sealed class HostResult
 {
@@ -62,6 +65,42 @@ public static class Host
             throw new TimeoutException("example host still running after " + timeoutSeconds + " s; output:\n" + output.Result);
         }
         return new HostResult { Out = output.Result, Err = error.Result, DataDir = dataDir };
+    }
+
+    // A profile folder holding the given PlayerPrefs lines ("type key value").
+    public static string Profile(params string[] lines)
+    {
+        string dir = Directory.CreateTempSubdirectory("game-data-").FullName;
+        File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), lines.Select(l => l.Replace(' ', '\t')));
+        return dir;
+    }
+
+    // A copy of the bundled balance files (Resources/Balance) with a text of Settings.xml replaced.
+    public static string ChangedBalance(string from, string to)
+    {
+        string dir = Directory.CreateTempSubdirectory("balance-").FullName;
+        foreach (string file in Directory.GetFiles(Path.Combine(Root, "Resources", "Balance")))
+            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+        string settings = Path.Combine(dir, "Settings.xml"), text = File.ReadAllText(settings);
+        Assert.Contains(from, text);
+        File.WriteAllText(settings, text.Replace(from, to));
+        return dir;
+    }
+
+    // A "tap GUICamera/<path>" command for each path.
+    public static string Tap(params string[] paths) => string.Concat(paths.Select(p => "tap GUICamera/" + p + "\n"));
+
+    public static string Repeat(string commands, int times) => string.Concat(Enumerable.Repeat(commands, times));
+
+    // What each `show` printed (from the command on, up to the next command), in order.
+    public static string[] Shows(HostResult r) =>
+        Regex.Split(r.Out, "^> ", RegexOptions.Multiline).Where(b => b.StartsWith("show")).ToArray();
+
+    // The text at GUICamera/<path> in a show, or null if not on screen.
+    public static string Text(string show, string path)
+    {
+        Match m = Regex.Match(show, "^GUICamera/" + Regex.Escape(path) + ": (.*)$", RegexOptions.Multiline);
+        return m.Success ? m.Groups[1].Value : null;
     }
 }
 

@@ -5,20 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Host;
 
 public class JobsMenusAndRunsTests
 {
-    // What each `show` printed, in order.
-    static string[] Shows(string output) =>
-        Regex.Split(output, "^> ", RegexOptions.Multiline).Where(b => b.StartsWith("show")).ToArray();
-
-    // The text at GUICamera/<path> in a show, or null if not on screen.
-    static string Text(string show, string path)
-    {
-        Match m = Regex.Match(show, "^GUICamera/" + Regex.Escape(path) + ": (.*)$", RegexOptions.Multiline);
-        return m.Success ? m.Groups[1].Value : null;
-    }
-
     static int Number(string show, string path) => int.Parse(Text(show, path));
 
     static bool Enabled(string show, string path) =>
@@ -28,14 +18,6 @@ public class JobsMenusAndRunsTests
     {
         float[] p = Regex.Match(show, "ship: x=(\\S+) y=(\\S+)").Groups.Values.Skip(1).Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
         return (p[0], p[1]);
-    }
-
-    // A profile folder holding the given PlayerPrefs lines ("type key value").
-    static string Profile(params string[] lines)
-    {
-        string dir = Directory.CreateTempSubdirectory("game-data-").FullName;
-        File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), lines.Select(l => l.Replace(' ', '\t')));
-        return dir;
     }
 
     static string Pref(string dataDir, string key) => File.ReadAllLines(Path.Combine(dataDir, "PlayerPrefs.txt"))
@@ -51,7 +33,7 @@ public class JobsMenusAndRunsTests
     {
         // Offline: the bundled copies.
         HostResult offline = Host.Run("show\n");
-        string menu = Shows(offline.Out)[0];
+        string menu = Shows(offline)[0];
         Assert.Equal("100", Text(menu, Start));
         Assert.Equal("0", Text(menu, "Counters/CoinsCounter/CoinsCounter"));
         Assert.Equal("5", Text(menu, "Counters/ShipsCounter/ShipsCounter"));
@@ -63,19 +45,16 @@ public class JobsMenusAndRunsTests
         Assert.DoesNotContain("LOADING", offline.Out);
 
         // Online: the four files downloaded from the served folder; a change there applies at the next start.
-        string served = Directory.CreateTempSubdirectory("balance-").FullName;
-        foreach (string f in Directory.GetFiles(Path.Combine(Host.Root, "Resources", "Balance")))
-            File.Copy(f, Path.Combine(served, Path.GetFileName(f)));
-        string settings = Path.Combine(served, "Settings.xml"), original = File.ReadAllText(settings);
-        File.WriteAllText(settings, original.Replace("SpeedDisplayMultiplier=\"10\"", "SpeedDisplayMultiplier=\"20\""));
+        string served = ChangedBalance("SpeedDisplayMultiplier=\"10\"", "SpeedDisplayMultiplier=\"20\"");
+        string settings = Path.Combine(served, "Settings.xml");
         using var server = new GameServer(served);
         HostResult first = Host.Run("show\n", server);
-        Assert.Equal("200", Text(Shows(first.Out)[0], Start));
+        Assert.Equal("200", Text(Shows(first)[0], Start));
         foreach (string f in Directory.GetFiles(served))
             Assert.Equal(File.ReadAllText(f), File.ReadAllText(Path.Combine(first.DataDir, Path.GetFileName(f))));
-        File.WriteAllText(settings, original.Replace("SpeedDisplayMultiplier=\"10\"", "SpeedDisplayMultiplier=\"30\""));
+        File.WriteAllText(settings, File.ReadAllText(settings).Replace("SpeedDisplayMultiplier=\"20\"", "SpeedDisplayMultiplier=\"30\""));
         HostResult next = Host.Run("show\n", server, first.DataDir);
-        Assert.Equal("300", Text(Shows(next.Out)[0], Start));
+        Assert.Equal("300", Text(Shows(next)[0], Start));
     }
 
     [Fact]
@@ -85,7 +64,7 @@ public class JobsMenusAndRunsTests
         HostResult r = Host.Run("tap GUICamera/Login/TextField\ntype Ab$\nshow\ntap GUICamera/Login/Frame/But_OK\n"
             + "tap GUICamera/Login/TextField\ntype Abc!\nshow\nkey Return\ntap GUICamera/Login/TextField\ntype Abc\nshow\n"
             + "tap GUICamera/Login/Frame/But_OK\nwait 1\nshow\n", server);
-        string[] s = Shows(r.Out);
+        string[] s = Shows(r);
         Assert.Contains("[field] GUICamera/Login/TextField: Ab\n", s[0]);
         Assert.False(Enabled(s[0], "Login/Frame/But_OK"));
         Assert.Contains("tap ignored: GUICamera/Login/Frame/But_OK", r.Out);
@@ -101,8 +80,8 @@ public class JobsMenusAndRunsTests
 
         // Second start: no login, same player.
         HostResult again = Host.Run("wait 1\nshow\n", server, r.DataDir);
-        Assert.Null(Text(Shows(again.Out)[0], "Login/Title"));
-        Assert.Equal("Abc", Text(Shows(again.Out)[0], Row));
+        Assert.Null(Text(Shows(again)[0], "Login/Title"));
+        Assert.Equal("Abc", Text(Shows(again)[0], Row));
         Assert.Equal(id, Pref(r.DataDir, "PlayerId"));
     }
 
@@ -112,7 +91,7 @@ public class JobsMenusAndRunsTests
         const string faster = "tap GUICamera/MainMenu/Center/But_Faster\n";
         HostResult r = Host.Run(faster + "show\n" + faster + "show\n" + Play
             + "tap GUICamera/MainMenu/Center/LockedPanel/LeftFrame/GoBack\nshow\n", dataDir: Profile("int MaxUnlockedSpeed 1"));
-        string[] s = Shows(r.Out);
+        string[] s = Shows(r);
         Assert.Equal("150", Text(s[0], Start));
         Assert.True(Enabled(s[0], "MainMenu/Center/But_Play"));
         Assert.Null(Text(s[0], "MainMenu/Center/LockedPanel/Locked"));
@@ -124,7 +103,7 @@ public class JobsMenusAndRunsTests
         Assert.True(Enabled(s[2], "MainMenu/Center/But_Play"));
 
         HostResult again = Host.Run("show\n", dataDir: r.DataDir);
-        Assert.Equal("150", Text(Shows(again.Out)[0], Start));
+        Assert.Equal("150", Text(Shows(again)[0], Start));
     }
 
     [Fact]
@@ -133,7 +112,7 @@ public class JobsMenusAndRunsTests
         // One ship left and a high best speed (no refill at the end).
         HostResult r = Host.Run("show\n" + Play + "wait 1\nshow\nwait 10\nshow\nwait 20\nshow\n"
             + "tap GUICamera/SummaryScreen/But_PlayAgain\nshow\n", dataDir: Profile("int Lives 1", "float MaxReachedSpeed 50"));
-        string[] s = Shows(r.Out);
+        string[] s = Shows(r);
         Assert.StartsWith("1 ", Text(s[0], "MainMenu/Center/But_Play/Lives/LivesCounter"));
         Assert.True(Number(s[2], Speed) > Number(s[1], Speed) && Number(s[1], Speed) > 100);
         Assert.Equal("NEW SPEED UNLOCKED", Text(s[2], "HUD/Center/NewSpeedInfo/speed"));
@@ -150,7 +129,7 @@ public class JobsMenusAndRunsTests
         HostResult r = Host.Run("show\n" + Play + "wait 5\ntap GUICamera/HUD/Right/But_Pause\ntap GUICamera/InGameMenu/WindowUpper/But_Quit\nshow\n"
             + Play + "wait 0.5\ndrag 100 0\nwait 0.1\nshow\nstick LeftX -1\nwait 0.3\nshow\nstick LeftX 0\nstick LeftY 1\nwait 1\nshow\n"
             + "stick LeftY 0\ndrag 2000 0\nwait 4\nshow\nwait 0.5\nshow\n");
-        string[] s = Shows(r.Out);
+        string[] s = Shows(r);
         // The first ring's coin, in the tube's centre, collected.
         Assert.Equal("0", Text(s[0], "Counters/CoinsCounter/CoinsCounter"));
         Assert.Equal("1", Text(s[1], "Counters/CoinsCounter/CoinsCounter"));
@@ -171,7 +150,7 @@ public class JobsMenusAndRunsTests
             + "key Escape\nwait 1\nshow\nkey JoystickButton7\nshow\ntap GUICamera/InGameMenu/WindowUpper/But_Quit\nshow\n"
             + "tap GUICamera/MainMenu/But_Settings\ntap GUICamera/SettingsPopup/But_Sounds\ntap GUICamera/SettingsPopup/But_Music\n"
             + "slide GUICamera/SettingsPopup/Slider 1\ntap GUICamera/SettingsPopup/But_Back\n");
-        string[] s = Shows(r.Out);
+        string[] s = Shows(r);
         Assert.Contains("[sound] ", s[0]);
         Assert.Contains(resume, s[1]);
         Assert.Equal(Text(s[0], Speed), Text(s[1], Speed));
@@ -184,7 +163,7 @@ public class JobsMenusAndRunsTests
         // Second start: the settings kept and applied (silence, a larger step for the same drag).
         HostResult again = Host.Run("show\ntap GUICamera/MainMenu/But_Settings\nshow\ntap GUICamera/SettingsPopup/But_Back\n"
             + Play + "wait 0.5\ndrag 50 0\nwait 0.1\nshow\nbackground\nshow\n", dataDir: r.DataDir);
-        string[] a = Shows(again.Out);
+        string[] a = Shows(again);
         Assert.DoesNotContain("[sound] ", a[0]);
         Assert.Contains("[slider] GUICamera/SettingsPopup/Slider = 1.00", a[1]);
         Assert.DoesNotContain("[sound] ", a[2]);
@@ -198,7 +177,7 @@ public class JobsMenusAndRunsTests
         // A run in the centre (new best), then one steered into the first ring; both end by the save-me timeout.
         HostResult r = Host.Run(Play + "wait 30\nshow\ntap GUICamera/SummaryScreen/But_PlayAgain\ndrag 2000 0\nwait 12\nshow\n"
             + "tap GUICamera/SummaryScreen/But_Menu\nshow\n");
-        string[] s = Shows(r.Out);
+        string[] s = Shows(r);
         const string reached = "SummaryScreen/WindowUpper/LowerPart/SpeedValue";
         const string gained = "SummaryScreen/WindowUpper/Coins/CoinsCounter";
         const string hiscore = "SummaryScreen/WindowUpper/HidePart_ifNoHiscore/Text";
@@ -224,9 +203,8 @@ public class JobsMenusAndRunsTests
     {
         const string alert = "[alert] Close Game: Are you sure you want to quit the game? [Cancel] [Quit]";
         HostResult r = Host.Run("key Escape\nalert cancel\nshow\nkey Escape\nalert ok\nshow\n", timeoutSeconds: 30);
-        string[] parts = r.Out.Split("> alert ok\n");
-        Assert.NotNull(Text(Shows(parts[0]).Single(), Start));
+        Assert.NotNull(Text(Shows(r).Single(), Start));
         Assert.Equal(2, Regex.Matches(r.Out, Regex.Escape(alert)).Count);
-        Assert.Equal("", parts[1]);
+        Assert.Equal("", r.Out.Split("> alert ok\n")[1]);
     }
 }

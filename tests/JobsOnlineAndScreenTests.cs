@@ -10,25 +10,15 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
+using static Host;
 
 public class JobsOnlineAndScreenTests
 {
-    static string Tap(string path) => "tap GUICamera/" + path + "\n";
     static readonly string Play = Tap("MainMenu/Center/But_Play"), ToMenu = Tap("SummaryScreen/But_Menu") + "wait 1\n",
         Settings = Tap("MainMenu/But_Settings"), TopMe = Tap("MainMenu/Center/But_MyAndTopScore") + "wait 1\n";
     const string Board = @"LeaderboardItem\(Clone\)", Results = @"LBRewadsPanel/Position_\d+";
 
     static string Login(string nick) => Tap("Login/TextField") + "type " + nick + "\n" + Tap("Login/Frame/But_OK");
-
-    static string Repeat(string commands, int times) => string.Concat(Enumerable.Repeat(commands, times));
-
-    // A profile folder holding the saved keys given as "type key value".
-    static string Profile(params string[] keys)
-    {
-        string dir = Directory.CreateTempSubdirectory("game-data-").FullName;
-        File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), keys.Select(k => k.Replace(' ', '\t')));
-        return dir;
-    }
 
     static readonly HttpClient http = new HttpClient();
 
@@ -41,9 +31,6 @@ public class JobsOnlineAndScreenTests
         string id = Regex.Match(Post(server.Port, "{'call':'newUser','data':{'player_name':'" + name + "','add_data':'" + flags + "'}}"), @"id"":""(\d+)").Groups[1].Value;
         Post(server.Port, "{'call':'newScore','player_id':" + id + ",'data':{'player_score':" + best + "}}");
     }
-
-    // What each `show` printed, in order.
-    static string[] Shows(HostResult r) => Regex.Matches(r.Out, @"> show\n(.*?)\nship:", RegexOptions.Singleline).Select(m => m.Groups[1].Value).ToArray();
 
     // Rows of a list on a screen, top first: "position name score [+reward] [Android|iOS] [me]";
     // a name in the golden font ends in '*'.
@@ -60,8 +47,6 @@ public class JobsOnlineAndScreenTests
         }
         return rows.OrderBy(r => int.Parse(r.Split(' ')[0])).ToArray();
     }
-
-    static string Text(string screen, string path) => Regex.Match(screen, "GUICamera/" + path + ": (.*)").Groups[1].Value;
 
     // A bar's or ring's value on a screen.
     static float Value(string screen, string name) => float.Parse(Regex.Match(screen, name + " = ([\\d.]+)").Groups[1].Value);

@@ -5,42 +5,19 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Host;
 
 public class JobsStoreAndAdsTests
 {
-    static string Tap(params string[] paths) => string.Concat(paths.Select(p => "tap GUICamera/" + p + "\n"));
-    static string Times(int n, string s) => string.Concat(Enumerable.Repeat(s, n));
-
     static readonly string Play = Tap("MainMenu/Center/But_Play"), ToMenu = Tap("SummaryScreen/But_Menu");
     static readonly string Repair = Tap("SaveMe/Frame/But_Repair"), Dismiss = Tap("SaveMe/Frame/But_Dismiss");
     // A tap that misses (no popup, an alert open) is only reported: a run ends by repeating it.
-    static readonly string EndRun = Times(30, "wait 1\n" + Dismiss);
+    static readonly string EndRun = Repeat("wait 1\n" + Dismiss, 30);
     // A show every second, a repair every 3 s: a popup (5 s) is shown before it is repaired (unless it comes just then).
-    static readonly string RepairAll = Times(25, Times(3, "wait 1\nshow\n") + Repair);
+    static readonly string RepairAll = Repeat(Repeat("wait 1\nshow\n", 3) + Repair, 25);
 
-    // A profile with these PlayerPrefs lines ("type<TAB>key<TAB>value") and a nick.
-    static string Profile(params string[] lines)
-    {
-        string dir = Directory.CreateTempSubdirectory("game-data-").FullName;
-        File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), lines.Append("string\tNick\tTester"));
-        return dir;
-    }
-
-    // The server stand-in serving the balance files with a text of Settings.xml replaced.
-    static GameServer Server(string from, string to)
-    {
-        string dir = Directory.CreateTempSubdirectory("balance-").FullName;
-        foreach (string file in Directory.GetFiles(Path.Combine(Host.Root, "Resources", "Balance")))
-            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-        string settings = Path.Combine(dir, "Settings.xml"), text = File.ReadAllText(settings);
-        Assert.Contains(from, text);
-        File.WriteAllText(settings, text.Replace(from, to));
-        return new GameServer(dir);
-    }
-
-    // The output of each command (from the command on), of each show.
+    // The output of each command (from the command on).
     static string[] Steps(HostResult r) => r.Out.Split("\n> ");
-    static string[] Shows(HostResult r) => Steps(r).Where(s => s.StartsWith("show\n")).ToArray();
     static int Ads(HostResult r) => Regex.Matches(r.Out, @"\[ad\] AdColony video ad played").Count;
     static float Ring(string show) => float.Parse(Regex.Match(show, @"\[ring\] \S+ = ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
     // The last show of the save-me popup of this attempt.
@@ -50,7 +27,7 @@ public class JobsStoreAndAdsTests
     public void Job07_SaveMe()
     {
         HostResult r = Host.Run(Play + RepairAll + "alert cancel\nwait 3\nshow\n" + Repair + "alert ok\nshow\nalert ok\nwait 6\nshow\n"
-            + Tap("SummaryScreen/But_PlayAgain") + EndRun + "show\n", dataDir: Profile("int\tCoins\t120"));
+            + Tap("SummaryScreen/But_PlayAgain") + EndRun + "show\n", dataDir: Profile("int Coins 120", "string Nick Tester"));
         string[] steps = Steps(r), shows = Shows(r);
         // Attempt 1 of 5 costs 50: paid, the run goes on.
         string first = Popup(shows, 1);
@@ -81,7 +58,7 @@ public class JobsStoreAndAdsTests
     [Fact]
     public void SaveMeStopsPastMaxAttemptsWithAdsOnTheInterval()
     {
-        HostResult r = Host.Run(Play + RepairAll + "show\n", dataDir: Profile("int\tCoins\t2000"));
+        HostResult r = Host.Run(Play + RepairAll + "show\n", dataDir: Profile("int Coins 2000", "string Nick Tester"));
         string[] steps = Steps(r);
         // Five repairs taken: an ad pays for the 2nd and 4th, coins for the others (50 + 200 + 800).
         int[] repairs = Enumerable.Range(0, steps.Length).Where(i => steps[i].StartsWith(Repair.Trim()) && !steps[i].Contains("not on screen")).ToArray();
@@ -99,7 +76,7 @@ public class JobsStoreAndAdsTests
     {
         // A run spends a ship and starts the 5 minute clock; free ships: an alert, an ad, one ship more.
         HostResult r = Host.Run(Play + EndRun + "show\n" + ToMenu + Tap("Counters/ShipsCounter/But_Add", "Shop/ShipsPanel/Button")
-            + "alert ok\nshow\n", dataDir: Profile("float\tMaxReachedSpeed\t999"));
+            + "alert ok\nshow\n", dataDir: Profile("float MaxReachedSpeed 999", "string Nick Tester"));
         string[] shows = Shows(r);
         Assert.Contains("But_PlayAgain/Lives/LivesCounter: 4 ", shows[0]);
         Assert.Matches(@"But_PlayAgain/Lives/LifeCountdown: \(4:5\d\)", shows[0]);
@@ -108,8 +85,8 @@ public class JobsStoreAndAdsTests
         Assert.Contains("ShipsCounter/ShipsCounter: 5\n", shows[1]);
 
         // Recovery time 4 s, the game running: a ship back after it, the countdown going on for the next.
-        using (GameServer server = Server("RecoveryTime=\"300\"", "RecoveryTime=\"4\""))
-            r = Host.Run("show\n" + Times(8, "sleep 0.5\nwait 1\n") + "show\n", server, Profile("int\tLives\t3"));
+        using (GameServer server = new GameServer(ChangedBalance("RecoveryTime=\"300\"", "RecoveryTime=\"4\"")))
+            r = Host.Run("show\n" + Repeat("sleep 0.5\nwait 1\n", 8) + "show\n", server, Profile("int Lives 3", "string Nick Tester"));
         for (int i = 0; i < 2; i++)
         {
             Assert.Contains("ShipsCounter/ShipsCounter: " + (3 + i) + "\n", Shows(r)[i]);
@@ -117,7 +94,7 @@ public class JobsStoreAndAdsTests
         }
 
         // Lives disabled: no ship counters, a run starts without ships.
-        r = Host.Run("show\n" + Play + "show\n", dataDir: Profile("int\tLives\t0", "int\tLivesDisabled\t1"));
+        r = Host.Run("show\n" + Play + "show\n", dataDir: Profile("int Lives 0", "int LivesDisabled 1", "string Nick Tester"));
         Assert.DoesNotContain("ShipsCounter", r.Out);
         Assert.Contains("HUD/Right/But_Pause", Shows(r)[1]);
     }
@@ -128,7 +105,7 @@ public class JobsStoreAndAdsTests
         HostResult r = Host.Run(Play + "show\n" + Tap("Shop/Radiobuttons/Coins") + "show\n" + Tap("Shop/CoinsPanel/Item1/Coins_500/Button")
             + "alert ok\n" + Tap("Shop/Radiobuttons/Shop") + "show\n" + Tap("Shop/ShopPanel/Button") + "alert ok\nalert ok\n"
             + Tap("Shop/But_Restore", "Shop/But_Back", "MainMenu/Center/But_Faster", "MainMenu/Center/LockedPanel/RightFrame/But_UnlockAll") + "alert ok\n",
-            dataDir: Profile("int\tLives\t0", "int\tAdsDisabled\t1"));
+            dataDir: Profile("int Lives 0", "int AdsDisabled 1", "string Nick Tester"));
         string[] shows = Shows(r);
         Assert.DoesNotContain("not on screen", r.Out);
         // Out of ships: the shop opens on the ships tab, its items built from ShopItems.xml.
@@ -153,7 +130,7 @@ public class JobsStoreAndAdsTests
     {
         HostResult r = Host.Run(Tap("Counters/CoinsCounter/But_Add", "Shop/CoinsPanel/Button") + "alert ok\nshow\n"
             + Tap("Shop/Radiobuttons/Ships", "Shop/ShipsPanel/Button") + "alert cancel\nshow\n" + Tap("Shop/ShipsPanel/Button") + "alert ok\nshow\n",
-            dataDir: Profile());
+            dataDir: Profile("string Nick Tester"));
         string[] shows = Shows(r);
         Assert.Contains("[alert] Get free coins: Watch ad and recieve 100 free coins [Cancel] [Watch Ad]", r.Out);
         Assert.Contains("CoinsCounter/CoinsCounter: 100\n", shows[0]);
@@ -168,7 +145,7 @@ public class JobsStoreAndAdsTests
     {
         // The last ship spent: back on the menu the ad offer shows at once and grants 5 ships.
         HostResult r = Host.Run("show\n" + Play + EndRun + ToMenu + "show\n" + Tap("SpecialOffer/AdButton") + "show\n",
-            dataDir: Profile("int\tLives\t1", "float\tMaxReachedSpeed\t999"));
+            dataDir: Profile("int Lives 1", "float MaxReachedSpeed 999", "string Nick Tester"));
         string[] shows = Shows(r);
         Assert.DoesNotContain("SpecialOffer", shows[0]);
         Assert.Contains("SpecialOffer/ItemGranted: FREE SHIPS", shows[1]);
@@ -177,9 +154,9 @@ public class JobsStoreAndAdsTests
         Assert.Contains("ShipsCounter/ShipsCounter: 5\n", shows[2]);
 
         // After the cooldown (2 s) the coins offer (the only one without ships); buying asks the store.
-        using GameServer server = Server("SpecialOfferCooldown=\"300\"", "SpecialOfferCooldown=\"2\"");
+        using GameServer server = new GameServer(ChangedBalance("SpecialOfferCooldown=\"300\"", "SpecialOfferCooldown=\"2\""));
         r = Host.Run(Play + EndRun + "sleep 2\n" + ToMenu + "show\n" + Tap("SpecialOffer/BuyButton") + "alert ok\n",
-            server, Profile("int\tLivesDisabled\t1", "float\tMaxReachedSpeed\t999"));
+            server, Profile("int LivesDisabled 1", "float MaxReachedSpeed 999", "string Nick Tester"));
         Assert.Contains("SpecialOffer/ItemGranted: 4000 COINS", Shows(r)[0]);
         Assert.Contains("[store] buy coins_4000_sale: payment declined", r.Out);
     }
@@ -189,7 +166,7 @@ public class JobsStoreAndAdsTests
     {
         // After 3 runs: the banner in the 4th (HUD raised), reconfigured on a turn; an interstitial on the menu.
         HostResult r = Host.Run("wait 1\n" + Play + "orientation Portrait\n" + EndRun + ToMenu,
-            dataDir: Profile("int\tGameplayCount\t3", "float\tMaxReachedSpeed\t999"));
+            dataDir: Profile("int GameplayCount 3", "float MaxReachedSpeed 999", "string Nick Tester"));
         string[] steps = Steps(r);
         int play = Array.FindIndex(steps, s => s.StartsWith(Play.Trim()));
         Assert.DoesNotContain("[banner]", string.Concat(steps.Take(play)));
