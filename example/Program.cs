@@ -2,6 +2,7 @@
 // from standard input, one a line, and prints what the screen shows.
 using System;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 
@@ -188,7 +189,9 @@ public static class Program
             {
                 bool golden = text.renderer != null && text.renderer.sharedMaterial != null
                     && text.renderer.sharedMaterial.name.StartsWith("GoldenFont");
-                Console.WriteLine(path + ": " + text.Text.Replace("\n", "\\n") + (golden ? " (golden)" : ""));
+                // EZ GUI's colour tags colour what follows and are not drawn.
+                string shown = Regex.Replace(text.Text, @"RGBA\([^)]*\) ?", "");
+                Console.WriteLine(path + ": " + shown.Replace("\n", "\\n") + (golden ? " (golden)" : ""));
             }
             UIButton button = go.GetComponent<UIButton>();
             if (button != null)

@@ -273,9 +273,10 @@ public static class Scene
         Button(Node(locked, "RightFrame").transform, "But_UnlockAll", gui, "BuyUnlock");
 
         Transform board = Node(center, "Leaderboard").transform;
+        // The list updates before the leaderboard's GUI: a scroll it was asked for lands first.
+        LeaderboardList = Node(board, "List").AddComponent<UIScrollList>();
         LeaderboardGUI boardGui = board.gameObject.AddComponent<LeaderboardGUI>();
         boardGui.leaderboardItem = leaderboardItem;
-        LeaderboardList = Node(board, "List").AddComponent<UIScrollList>();
         // Seven rows on screen.
         LeaderboardList.viewableArea = new Vector2(8f, 3.15f);
         LeaderboardList.itemSpacing = 0.05f;

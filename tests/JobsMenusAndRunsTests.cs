@@ -61,11 +61,12 @@ public class JobsMenusAndRunsTests
     public void Job02_NickLogin()
     {
         using var server = new GameServer();
-        HostResult r = Host.Run("tap GUICamera/Login/TextField\ntype Ab$\nshow\ntap GUICamera/Login/Frame/But_OK\n"
+        HostResult r = Host.Run("tap GUICamera/Login/TextField\ntype Ab$\nkey Escape\nwait 1\nshow\ntap GUICamera/Login/Frame/But_OK\n"
             + "tap GUICamera/Login/TextField\ntype Abc!\nshow\nkey Return\ntap GUICamera/Login/TextField\ntype Abc\nshow\n"
             + "tap GUICamera/Login/Frame/But_OK\nwait 1\nshow\n", server);
         string[] s = Shows(r);
         Assert.Contains("[field] GUICamera/Login/TextField: Ab\n", s[0]);
+        Assert.DoesNotContain("[alert]", r.Out);   // the back key while typing closes the keyboard only
         Assert.False(Enabled(s[0], "Login/Frame/But_OK"));
         Assert.Contains("tap ignored: GUICamera/Login/Frame/But_OK", r.Out);
         Assert.Contains("[field] GUICamera/Login/TextField: Abc\n", s[1]);
@@ -162,13 +163,17 @@ public class JobsMenusAndRunsTests
 
         // Second start: the settings kept and applied (silence, a larger step for the same drag).
         HostResult again = Host.Run("show\ntap GUICamera/MainMenu/But_Settings\nshow\ntap GUICamera/SettingsPopup/But_Back\n"
-            + Play + "wait 0.5\ndrag 50 0\nwait 0.1\nshow\nbackground\nshow\n", dataDir: r.DataDir);
+            + Play + "wait 0.5\ndrag 50 0\nwait 0.1\nshow\nbackground\nshow\nkey JoystickButton0\nwait 1\nshow\n"
+            + Play + "wait 1\nshow\nwait 1\nshow\n", dataDir: r.DataDir);
         string[] a = Shows(again);
         Assert.DoesNotContain("[sound] ", a[0]);
         Assert.Contains("[slider] GUICamera/SettingsPopup/Slider = 1.00", a[1]);
         Assert.DoesNotContain("[sound] ", a[2]);
         Assert.True(Ship(a[2]).x > Ship(s[0]).x + 0.1f);
         Assert.Contains(resume, a[3]);
+        // A in the pause menu ends the run like Quit: the next Play is a fresh run.
+        Assert.NotNull(Text(a[4], Start));
+        Assert.True(Number(a[6], Speed) > Number(a[5], Speed));
     }
 
     [Fact]
@@ -183,7 +188,7 @@ public class JobsMenusAndRunsTests
         const string hiscore = "SummaryScreen/WindowUpper/HidePart_ifNoHiscore/Text";
         Assert.Equal(Text(s[0], Speed), Text(s[0], reached));
         Assert.Contains("NEW HIGH SCORE", Text(s[0], hiscore));
-        Assert.StartsWith("5 ", Text(s[0], "SummaryScreen/But_PlayAgain/Lives/LivesCounter"));
+        Assert.Equal("5 left", Text(s[0], "SummaryScreen/But_PlayAgain/Lives/LivesCounter"));
         Assert.Equal("150", Text(s[0], "SummaryScreen/WindowUpper/LowerPart/UnlockInfo"));
         int coins = Number(s[0], gained);
         Assert.True(coins > 0);

@@ -39,7 +39,7 @@ public class JobsOnlineAndScreenTests
         List<string> rows = new List<string>();
         foreach (Match m in Regex.Matches(screen, list + @"/(\w+): (.*)"))
         {
-            string value = Regex.Replace(m.Groups[2].Value.Replace(" (golden)", m.Groups[1].Value == "Name" ? "*" : ""), @"RGBA\(.*?\)|^\(|\)$", "");
+            string value = Regex.Replace(m.Groups[2].Value.Replace(" (golden)", m.Groups[1].Value == "Name" ? "*" : ""), @"^\(|\)$", "");
             if (m.Groups[1].Value == "Index")
                 rows.Add(value);
             else
@@ -66,17 +66,18 @@ public class JobsOnlineAndScreenTests
         HostResult alice = Host.Run(Login("alice") + "wait 1\n" + Run, server);
         Assert.Matches(@"^126 alice \d+ Android me$", Rows(Shows(alice)[0], Board).Last());
 
-        // bob, another profile: loading; the rows around him with alice's; Top; Me scrolled up
-        string[] s = Shows(Host.Run(Login("bob") + "show\nwait 1\nshow\n" + TopMe + "show\n" + TopMe + "scroll -1\nwait 1\nshow\n", server));
+        // bob, another profile: loading; the rows around him with alice's; Top; Me; Me scrolled up
+        string[] s = Shows(Host.Run(Login("bob") + "show\nwait 1\nshow\n" + TopMe + "show\n" + TopMe + "show\n" + Repeat("scroll -1\nwait 1\n", 4) + "show\n", server));
         Assert.Contains("[loading] GUICamera/MainMenu/Center/Leaderboard/Loading", s[0]);
         Assert.DoesNotContain("[loading]", s[1]);
         Assert.Equal(new[] { "125 p125 750 Android", "126 alice " + Best(alice) + " Android", "127 bob 0 Android me" }, Rows(s[1], Board).TakeLast(3));
         Assert.Equal("ME", Text(s[2], "MainMenu/Center/But_MyAndTopScore/Info"));
         Assert.Equal(new[] { "1 p1 1990 Android", "2 p2 1980 Android", "3 p3* 1970 Android" }, Rows(s[2], Board).Take(3));
-        // rows that neither the top 100 nor the rows around bob held: downloaded once on the list
         Assert.Equal("TOP", Text(s[3], "MainMenu/Center/But_MyAndTopScore/Info"));
-        Assert.All(Rows(s[3], Board), r => Assert.Matches(@"^(\d+) p\1 \d+ Android$", r));
-        Assert.Contains(Rows(s[3], Board), r => int.Parse(r.Split(' ')[0]) is > 100 and < 116);
+        Assert.Contains("127 bob 0 Android me", Rows(s[3], Board));
+        // rows that neither the top 100 nor the rows around bob held: downloaded once on the list
+        Assert.All(Rows(s[4], Board), r => Assert.Matches(@"^(\d+) p\1 \d+ Android$", r));
+        Assert.Contains(Rows(s[4], Board), r => int.Parse(r.Split(' ')[0]) is > 100 and < 116);
     }
 
     [Fact]
@@ -148,20 +149,25 @@ public class JobsOnlineAndScreenTests
         }
     }
 
-    // Another player ties the player's best after the player reached it: every player is listed
-    // once, and the player is not their own opponent.
+    // Twelve others tie the player's best after the player reached it (the server ranks the player
+    // first among them; the game lists the player after them), 98 are higher, one lower: every player
+    // is listed once, in order, and the player is not their own opponent.
     [Fact]
     public void TiedBest_ListedOnce()
     {
         using GameServer server = new GameServer();
         HostResult first = Host.Run(Login("carl") + "wait 1\n" + Run, server);
         int best = int.Parse(Best(first));
-        AddPlayer(server, "ann", best);
-        AddPlayer(server, "ben", best + 100);
+        for (int i = 1; i <= 12; i++)
+            AddPlayer(server, "t" + i, best);
+        for (int i = 1; i <= 98; i++)
+            AddPlayer(server, "h" + i, 3000 - i);
         AddPlayer(server, "cat", 150);
-        string[] s = Shows(Host.Run("wait 1\nshow\n" + Play + "wait 1\nshow\n", server, first.DataDir));
-        Assert.Equal(new[] { "ann", "ben", "carl", "cat" }, Rows(s[0], Board).Select(r => r.Split(' ')[1]).OrderBy(n => n));
-        Assert.Equal("ann", Text(s[1], "HUD/Left/TheirsNickLabel"));
+        string[] s = Shows(Host.Run("wait 1\n" + Repeat("show\nscroll -0.3\nwait 1\n", 8) + Play + "wait 1\nshow\n", server, first.DataDir));
+        string[][] seen = s.SkipLast(1).SelectMany(x => Rows(x, Board)).Distinct().Select(r => r.Split(' ')).ToArray();
+        Assert.All(seen, r => Assert.Equal(int.Parse(r[0]) switch { <= 98 and var i => "h" + i, <= 110 and var i => "t" + (i - 98), 111 => "carl", _ => "cat" }, r[1]));
+        Assert.Equal(Enumerable.Range(99, 14), seen.Select(r => int.Parse(r[0])).Where(i => i > 98).Distinct().OrderBy(i => i));
+        Assert.Equal("t12", Text(s.Last(), "HUD/Left/TheirsNickLabel"));
     }
 
     [Fact]

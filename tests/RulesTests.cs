@@ -157,6 +157,23 @@ public class RulesTests
         Assert.Equal(hit, (bool)check.Invoke(detector, new object[] { obstacle.transform }));
     }
 
+    // ----- The leaderboard's loading circle (job 10): it turns from each showing on, once -----
+
+    [Fact]
+    public void LoadingCircleTurnsEachShowing()
+    {
+        EngineHost.LoadScene();
+        GameObject loading = new GameObject("Loading");
+        loading.SetActive(false);
+        loading.AddComponent<LoadingCircle>();
+        foreach (float angle in new[] { 330f, 300f })
+        {
+            loading.SetActive(true);
+            Assert.Equal(angle, loading.transform.eulerAngles.z, 1);
+            loading.SetActive(false);
+        }
+    }
+
     // ----- The editor's cross-hair gizmo (job 22): three magenta lines through the object -----
 
     [Fact]

@@ -82,6 +82,11 @@ public class Leaderboard
                 {
                     local_position++;
                 }
+                // While it sits below its server rank (after equal scores), they shift up one place.
+                else if (myLocalPosition != -1 && position > myRemotePosition && position <= myLocalPosition)
+                {
+                    local_position--;
+                }
 
                 if (local_position < scores.Count)
                 {
@@ -94,7 +99,7 @@ public class Leaderboard
 
                     // it may have happened that there was my score on my position
 
-                    if (local_position == myLocalPosition)
+                    if (local_position == myLocalPosition && scores[local_position] == score)
                     {
                         // A server row landing on the slot that held the player's row pushes that
                         // row out, so both positions reset to "not placed".
@@ -118,13 +123,11 @@ public class Leaderboard
 
                     if (myLocalPosition == -1 || myLocalPosition > myRemotePosition)
                     {
-                        // The row moves up to its server rank; the slot it leaves is downloaded again.
-                        if (myLocalPosition != -1)
-                            scores[myLocalPosition] = emptyScore;
-                        myLocalPosition = position;
-                        // The index is capped at the last element, so this cannot go out of range
-                        // even if ExpandTo did not reach it.
-                        scores[Mathf.Min(scores.Count - 1, position)] = score;
+                        // The row moves up to its server rank, out of its old slot (the rows between
+                        // move down one place), or over that slot if it has none.
+                        scores.RemoveAt(myLocalPosition != -1 ? myLocalPosition : Mathf.Min(scores.Count - 1, position));
+                        myLocalPosition = Mathf.Min(scores.Count, position);
+                        scores.Insert(myLocalPosition, score);
                     }
                 }
             }
@@ -341,15 +344,11 @@ public class Leaderboard
             if (myLocalPosition < new_position + 1)
                 new_position--;
 
-            myLocalPosition = Mathf.Min(new_position + 1, scores.Count - 1);
+            myLocalPosition = Mathf.Min(new_position + 1, scores.Count);
 
             scores.Insert(myLocalPosition, my_score);
 
-            // The remote position is never left above the local one after moving down, which keeps
-            // the shift rule in AddScores consistent.
-            if (myRemotePosition < myLocalPosition)
-                myRemotePosition = myLocalPosition;
-
+            // The remote position stays the server rank: AddScores shifts the rows between the two.
             if (OnScoresChanged != null)
                 OnScoresChanged(old_position, new_position);
         }

@@ -4,7 +4,7 @@ using System.Collections;
 public class LoadingCircle : MonoBehaviour {
 
 	// Use this for initialization
-	void Start () {
+	void OnEnable () {
         StartAnimation();
 	}
 

@@ -108,7 +108,7 @@ public class Pilot : MonoBehaviour {
             }
             if (GameController.instance.gameState == GameState.PauseMenu)
             {
-                GUIController.instance.MainMenu();
+                GUIController.instance.Quit();
             }
         }
         else if (Input.GetKeyDown(KeyCode.JoystickButton1))

@@ -1,7 +1,8 @@
 // Stand-in for the EZ GUI library: the vertical scroll list. Items are stacked from the top of the
 // viewable area (centred on the list) under a "Mover" child, itemSpacing apart; scrolling moves the
 // mover. ScrollPosition is 0..1 over the content height less the view height and may pass either end.
-// Items outside the viewable area are deactivated, those inside activated.
+// Items outside the viewable area are deactivated, those inside activated. ScrollToItem scrolls over
+// the following updates.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,6 +50,8 @@ public class UIScrollList : MonoBehaviour
 	private List<UIListItemContainer> items = new List<UIListItemContainer>();
 	private float scrollPos;
 	private Transform mover;
+	private bool autoScrolling;
+	private float scrollFrom, scrollTo, scrollDuration, scrollElapsed;
 
 	public int Count
 	{
@@ -103,12 +106,27 @@ public class UIScrollList : MonoBehaviour
 		PositionItems();
 	}
 
-	// Brings the item to the middle of the view, as far as the list can scroll.
+	// Starts a scroll that brings the item to the middle of the view, as far as the list can scroll;
+	// the list's Update carries it out over scrollTime (0: at the next update).
 	public void ScrollToItem(int index, float scrollTime)
 	{
 		if (index < 0 || index >= items.Count || AmountOfPlay <= 0f)
 			return;
-		ScrollListTo_Internal(Mathf.Clamp01(-items[index].transform.localPosition.y / AmountOfPlay));
+		scrollFrom = scrollPos;
+		scrollTo = Mathf.Clamp01(-items[index].transform.localPosition.y / AmountOfPlay);
+		scrollDuration = scrollTime;
+		scrollElapsed = 0f;
+		autoScrolling = true;
+	}
+
+	void Update()
+	{
+		if (!autoScrolling)
+			return;
+		scrollElapsed += Time.deltaTime;
+		float t = scrollDuration > 0f ? Mathf.Clamp01(scrollElapsed / scrollDuration) : 1f;
+		ScrollListTo_Internal(scrollFrom + (scrollTo - scrollFrom) * t);
+		autoScrolling = t < 1f;
 	}
 
 	public IUIListObject CreateItem(GameObject prefab)

@@ -57,20 +57,24 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 		content = text;
 	}
 
+	// The device's keyboard is up while the field has the focus.
 	internal void GainFocus()
 	{
+		TouchScreenKeyboard.visible = true;
 		if (focusDelegate != null)
 			focusDelegate(this);
 	}
 
 	internal void Commit()
 	{
+		TouchScreenKeyboard.visible = false;
 		if (commitDelegate != null)
 			commitDelegate(this);
 	}
 
 	internal void LoseFocus()
 	{
+		TouchScreenKeyboard.visible = false;
 		if (OnFocusLost != null)
 			OnFocusLost(this);
 	}

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: its leaderboard server (POST /apkdata/index3.php) and its builds
-// server (GET /builds/ColliderAndroid/<file>), both on 127.0.0.1. The engine stand-in's WWW maps the
-// host names in the game's URLs here (GAME_HOSTS), keeping the path, so requests are routed by path.
+// server (GET /builds/<folder>/<file>, any folder, from the files folder), both on 127.0.0.1. The
+// engine stand-in's WWW maps the host names in the game's URLs here (GAME_HOSTS), keeping the path,
+// so requests are routed by path.
 // Usage: Server <port> <files folder>   (port 0 picks a free port)
 using System.Net;
 using System.Net.Sockets;
@@ -69,7 +70,7 @@ async Task Serve(TcpClient client)
             contentType = "application/json";
             answer = Encoding.UTF8.GetBytes(leaderboard.Handle(Encoding.UTF8.GetString(body.ToArray())));
         }
-        else if (method == "GET" && path.StartsWith("/builds/ColliderAndroid/"))
+        else if (method == "GET" && path.StartsWith("/builds/"))
         {
             string file = Path.Combine(folder, Path.GetFileName(path));
             if (File.Exists(file))

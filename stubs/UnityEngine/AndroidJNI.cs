@@ -18,7 +18,8 @@ namespace UnityEngine
 
     public static class AndroidJNI
     {
-        const string BannerClassName = "com/pritenia/androidadmob/AdMobBanner";
+        // The banner plugin's class, known by its name after the package path.
+        const string BannerClassName = "AdMobBanner";
         static readonly IntPtr BannerClass = new IntPtr(1);
 
         // The banner class's static methods by name and signature.
@@ -42,7 +43,7 @@ namespace UnityEngine
 
         public static IntPtr FindClass(string name)
         {
-            return name == BannerClassName ? BannerClass : IntPtr.Zero;
+            return name.Substring(name.LastIndexOf('/') + 1) == BannerClassName ? BannerClass : IntPtr.Zero;
         }
 
         public static IntPtr NewGlobalRef(IntPtr obj)
