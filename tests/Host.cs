@@ -75,13 +75,14 @@ public static class Host
         return dir;
     }
 
-    // A copy of the bundled balance files (Resources/Balance) with a text of Settings.xml replaced.
-    public static string ChangedBalance(string from, string to)
+    // A copy of the bundled balance files (Resources/Balance) with a text of one (Settings.xml if
+    // not named) replaced.
+    public static string ChangedBalance(string from, string to, string changed = "Settings.xml")
     {
         string dir = Directory.CreateTempSubdirectory("balance-").FullName;
         foreach (string file in Directory.GetFiles(Path.Combine(Root, "Resources", "Balance")))
             File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-        string settings = Path.Combine(dir, "Settings.xml"), text = File.ReadAllText(settings);
+        string settings = Path.Combine(dir, changed), text = File.ReadAllText(settings);
         Assert.Contains(from, text);
         File.WriteAllText(settings, text.Replace(from, to));
         return dir;

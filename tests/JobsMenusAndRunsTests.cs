@@ -141,6 +141,13 @@ public class JobsMenusAndRunsTests
         // At the edge the ring hits the ship: save-me, the run stopped.
         Assert.Equal("SAVE ME?", Text(s[5], "SaveMe/Title"));
         Assert.Equal(Text(s[5], Speed), Text(s[6], Speed));
+
+        // Two drags past the edge stop the ship at the edge, not inside it. Served patterns name a
+        // mesh the game lacks: those obstacles are left out and the others come (a hit).
+        using GameServer server = new GameServer(ChangedBalance("mesh=\"Obstacle_Ring\"", "mesh=\"Obstacle_Missing\"", "PatternDefinitions.xml"));
+        string[] m = Shows(Host.Run(Play + "wait 0.5\ndrag 100 0\ndrag 100 0\nwait 1\nshow\nwait 20\nshow\n", server));
+        Assert.True(Ship(m[0]).x > 0.85f);
+        Assert.Equal("SAVE ME?", Text(m[1], "SaveMe/Title"));
     }
 
     [Fact]

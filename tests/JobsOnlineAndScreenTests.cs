@@ -62,8 +62,9 @@ public class JobsOnlineAndScreenTests
         for (int i = 1; i <= 125; i++)
             AddPlayer(server, "p" + i, 2000 - 10 * i, i == 3 ? "D1" : "D0");
 
-        // alice's run: her best is submitted, her own row framed at her rank
-        HostResult alice = Host.Run(Login("alice") + "wait 1\n" + Run, server);
+        // alice's run, started right after OK: she is registered after it, her best is submitted
+        // (at the retry a minute on), her own row framed at her rank
+        HostResult alice = Host.Run(Login("alice") + Run + "wait 61\n", server);
         Assert.Matches(@"^126 alice \d+ Android me$", Rows(Shows(alice)[0], Board).Last());
 
         // bob, another profile: loading; the rows around him with alice's; Top; Me; Me scrolled up

@@ -71,7 +71,19 @@ public class RulesTests
     [InlineData("3", 3f, 3f)]
     public void SplitFloatRange(string range, float min, float max)
     {
-        Assert.Equal(new Vector2(min, max), ObstacleSpawner.SplitFloatRange(range));
+        // Read alike on a device whose culture writes decimals with a comma.
+        CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Assert.Equal(new Vector2(min, max), ObstacleSpawner.SplitFloatRange(range));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     // ----- Leaderboard flags and responses -----

@@ -7,6 +7,10 @@ public class AdMobInterstitialController : MonoBehaviour
 	void Awake () {
         GameController.OnDeserializationFinished += OnDeserializationFinished;
 	}
+    void OnDestroy () {
+        GameController.OnDeserializationFinished -= OnDeserializationFinished;
+        AdMobInterstitial.DidDismissScreen -= DidDismissScreen;
+    }
     private static bool AdsEnabled() {
         return !(AdSettings.AdsDisabled || UserProfile.GetAdsDisabled());
     }

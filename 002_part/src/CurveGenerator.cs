@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// start is the distance ahead along the tube and shrinks as the tube moves; with default values a
@@ -379,7 +380,7 @@ public class CurveGenerator : MonoBehaviour
         cd.minSpaceBefore = space_before_range.x;
         cd.maxSpaceBefore = space_before_range.y;
 
-        cd.weight = float.Parse(xml_curve.Attributes.GetNamedItem("weight").Value);
+        cd.weight = float.Parse(xml_curve.Attributes.GetNamedItem("weight").Value, CultureInfo.InvariantCulture);
 
         return cd;
     }

@@ -1602,7 +1602,7 @@ public class GUIController : MonoBehaviour
 		if (reward > 0) {
 			// The color's string form is prefixed to the reward text for the top three positions.
 			row.Find ("Reward").GetComponent<SpriteText> ().Text = string.Empty +
-				(position <= 2 ? new Color (254f, 198f, 1f) : Color.white) +
+				(position <= 2 ? new Color (254f / 255f, 198f / 255f, 1f / 255f) : Color.white) +
 				string.Format ("+{0}", reward);
 		}
 	}

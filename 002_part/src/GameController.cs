@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using System;
+using System.Globalization;
 
 public class GameController : MonoBehaviour
 {
@@ -87,24 +88,24 @@ public class GameController : MonoBehaviour
         // breaks every step after the change.
         System.Xml.XmlNode settings = root.FirstChild;
 
-        // float.Parse and int.Parse use the current culture, and a missing required attribute
-        // makes GetNamedItem return null, so the next .Value throws.
-        tube.acceleration = float.Parse(settings.Attributes.GetNamedItem("Acceleration").Value);
-        tube.startingSpeed = float.Parse(settings.Attributes.GetNamedItem("StartSpeed").Value);
-        tube.maxSpeed = float.Parse(settings.Attributes.GetNamedItem("MaxSpeed").Value);
-        UserProfile.speedDisplayMultiplier = float.Parse(settings.Attributes.GetNamedItem("SpeedDisplayMultiplier").Value);
+        // Decimals are read with a point whatever the device's culture, and a missing required
+        // attribute makes GetNamedItem return null, so the next .Value throws.
+        tube.acceleration = float.Parse(settings.Attributes.GetNamedItem("Acceleration").Value, CultureInfo.InvariantCulture);
+        tube.startingSpeed = float.Parse(settings.Attributes.GetNamedItem("StartSpeed").Value, CultureInfo.InvariantCulture);
+        tube.maxSpeed = float.Parse(settings.Attributes.GetNamedItem("MaxSpeed").Value, CultureInfo.InvariantCulture);
+        UserProfile.speedDisplayMultiplier = float.Parse(settings.Attributes.GetNamedItem("SpeedDisplayMultiplier").Value, CultureInfo.InvariantCulture);
         if (settings.Attributes.GetNamedItem("version") != null)
         {
             settingsXmlText.Text = settings.Attributes.GetNamedItem("version").Value;
         }
 
         settings = settings.NextSibling;    // Pilot
-        Pilot.sensitivityRange.x = float.Parse(settings.Attributes.GetNamedItem("Min").Value);
-        Pilot.sensitivityRange.y = float.Parse(settings.Attributes.GetNamedItem("Max").Value);
+        Pilot.sensitivityRange.x = float.Parse(settings.Attributes.GetNamedItem("Min").Value, CultureInfo.InvariantCulture);
+        Pilot.sensitivityRange.y = float.Parse(settings.Attributes.GetNamedItem("Max").Value, CultureInfo.InvariantCulture);
         Pilot.defaultSensitivity = GUIController.CountDefaultSensitivity(Pilot.sensitivityRange,
-            float.Parse(settings.Attributes.GetNamedItem("Default").Value));
+            float.Parse(settings.Attributes.GetNamedItem("Default").Value, CultureInfo.InvariantCulture));
 
-        Pilot.intertia = float.Parse(settings.Attributes.GetNamedItem("Inertia").Value);
+        Pilot.intertia = float.Parse(settings.Attributes.GetNamedItem("Inertia").Value, CultureInfo.InvariantCulture);
         GUIController.GetSavedSensitivity();
 
         settings = settings.NextSibling;    // Speed thresholds
@@ -117,46 +118,46 @@ public class GameController : MonoBehaviour
         {
             // Each threshold node adds one entry to thresholds and one to each colour list, so all
             // four lists share an index.
-            thresholds.Add(float.Parse(node.Attributes.GetNamedItem("val").Value));
+            thresholds.Add(float.Parse(node.Attributes.GetNamedItem("val").Value, CultureInfo.InvariantCulture));
 
             // Set threshold colors
             string[] colorStr = node.Attributes.GetNamedItem("color").Value.Split(',');
             Color color = new Color();
-            color.r = float.Parse(colorStr[0]) / 255;
-            color.g = float.Parse(colorStr[1]) / 255;
-            color.b = float.Parse(colorStr[2]) / 255;
+            color.r = float.Parse(colorStr[0], CultureInfo.InvariantCulture) / 255;
+            color.g = float.Parse(colorStr[1], CultureInfo.InvariantCulture) / 255;
+            color.b = float.Parse(colorStr[2], CultureInfo.InvariantCulture) / 255;
             color.a = 1f;
             colors.Add(color);
 
             // Set obstacle material colors, for each threshold
             colorStr = node.Attributes.GetNamedItem("obstacleBaseColor").Value.Split(',');
             color = new Color();
-            color.r = float.Parse(colorStr[0]) / 255;
-            color.g = float.Parse(colorStr[1]) / 255;
-            color.b = float.Parse(colorStr[2]) / 255;
+            color.r = float.Parse(colorStr[0], CultureInfo.InvariantCulture) / 255;
+            color.g = float.Parse(colorStr[1], CultureInfo.InvariantCulture) / 255;
+            color.b = float.Parse(colorStr[2], CultureInfo.InvariantCulture) / 255;
             color.a = 1f;
             obstacleBaseColors.Add(color);
 
             colorStr = node.Attributes.GetNamedItem("obstacleTexColor").Value.Split(',');
             color = new Color();
-            color.r = float.Parse(colorStr[0]) / 255;
-            color.g = float.Parse(colorStr[1]) / 255;
-            color.b = float.Parse(colorStr[2]) / 255;
+            color.r = float.Parse(colorStr[0], CultureInfo.InvariantCulture) / 255;
+            color.g = float.Parse(colorStr[1], CultureInfo.InvariantCulture) / 255;
+            color.b = float.Parse(colorStr[2], CultureInfo.InvariantCulture) / 255;
             color.a = 1f;
             obstacleTexColors.Add(color);
 
             colorStr = node.Attributes.GetNamedItem("obstacleOutlineColor").Value.Split(',');
             color = new Color();
-            color.r = float.Parse(colorStr[0]) / 255;
-            color.g = float.Parse(colorStr[1]) / 255;
-            color.b = float.Parse(colorStr[2]) / 255;
+            color.r = float.Parse(colorStr[0], CultureInfo.InvariantCulture) / 255;
+            color.g = float.Parse(colorStr[1], CultureInfo.InvariantCulture) / 255;
+            color.b = float.Parse(colorStr[2], CultureInfo.InvariantCulture) / 255;
             color.a = 1f;
             obstacleOutlineColors.Add(color);
         }
 
         settings = settings.NextSibling;    // SaveMe
 
-        GUIController.saveMeTimeout = float.Parse(settings.Attributes.GetNamedItem("Timeout").Value);
+        GUIController.saveMeTimeout = float.Parse(settings.Attributes.GetNamedItem("Timeout").Value, CultureInfo.InvariantCulture);
         GUIController.maxSaveMeIndex = int.Parse(settings.Attributes.GetNamedItem("Count").Value);
         GUIController.saveMeWithAdAllowed = bool.Parse(settings.Attributes.GetNamedItem("AdsAllowed").Value);
         GUIController.saveMeWithAdInterval = int.Parse(settings.Attributes.GetNamedItem("AdsInterval").Value);
@@ -357,6 +358,9 @@ public class GameController : MonoBehaviour
         float ipFactor = 0f;
         while (ipFactor < 1f)
         {
+            // The factor rises by deltaTime times 2, so the fade takes about half a second; the
+            // last frame writes a factor of at least 1, the target colour (Lerp clamps it).
+            ipFactor += Time.deltaTime * 2f;
             tube_material.SetColor("_Color", Color.Lerp(curr_tube_color, dest_tube_color, ipFactor));
             obstacle_material.SetColor("_BaseColor", Color.Lerp(curr_obstacle_base_color,
                 dest_obstacle_base_color, ipFactor));
@@ -365,10 +369,6 @@ public class GameController : MonoBehaviour
             obstacle_outline_material.SetColor("_TexColor", Color.Lerp(curr_obstacle_outline_color,
                 dest_obstacle_outline_colot, ipFactor));
 
-            // The factor rises by deltaTime times 2, so the fade takes about half a second. The
-            // loop ends before factor 1 is written, so the last frame stops just short of the
-            // target colour.
-            ipFactor += Time.deltaTime * 2f;
             yield return 0;
         }
     }

@@ -102,9 +102,10 @@ public class Leaderboard
                     if (local_position == myLocalPosition && scores[local_position] == score)
                     {
                         // A server row landing on the slot that held the player's row pushes that
-                        // row out, so both positions reset to "not placed".
+                        // row out, so both positions reset to "not placed" and it is added again.
                         myLocalPosition = -1;
                         myRemotePosition = -1;
+                        my_score_updated = true;
                     }
                 }
                 else
@@ -197,6 +198,7 @@ public class Leaderboard
 
             if (!my_score.goldenFont && UserProfile.GetGoldenFontBought())
             {
+                my_score.goldenFont = true;
                 LeaderboardsController.instance.SubmitUserFlags();
                 somethingChanged = true;
             }
@@ -350,7 +352,7 @@ public class Leaderboard
 
             // The remote position stays the server rank: AddScores shifts the rows between the two.
             if (OnScoresChanged != null)
-                OnScoresChanged(old_position, new_position);
+                OnScoresChanged(old_position, myLocalPosition);
         }
     }
 

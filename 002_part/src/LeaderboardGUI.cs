@@ -29,10 +29,19 @@ public class LeaderboardGUI : MonoBehaviour
         RefreshLeaderboard();
 
         Leaderboard.OnScoresChanged += OnScoresChanged;
-        Leaderboard.OnMyScoreChanged += () => RefreshLeaderboard();
+        Leaderboard.OnMyScoreChanged += RefreshLeaderboard;
 
         GameController.OnGameOver += OnGameOver;
         GameController.OnGameExited += OnGameOver;
+    }
+
+    private void OnDestroy()
+    {
+        Leaderboard.OnScoresChanged -= OnScoresChanged;
+        Leaderboard.OnMyScoreChanged -= RefreshLeaderboard;
+
+        GameController.OnGameOver -= OnGameOver;
+        GameController.OnGameExited -= OnGameOver;
     }
 
     public void OnGameOver()
@@ -220,8 +229,14 @@ public class LeaderboardGUI : MonoBehaviour
     public void ShowMyScore()
     {
         LeaderboardsController.centeringOnMeEnabled = true;
-        RefreshLeaderboard();
+        // From the top of the page, so that the refresh's scroll to the player's row stands.
         list.ScrollPosition = 0;
+        RefreshLeaderboard();
+    }
+
+    public void RefreshLeaderboard()
+    {
+        RefreshLeaderboard(true);
     }
 
     public void RefreshLeaderboard(bool center_on_me = true)

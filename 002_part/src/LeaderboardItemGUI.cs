@@ -23,11 +23,11 @@ public class LeaderboardItemGUI : MonoBehaviour
 
     public void SetContents(int position, string name, int score, Leaderboard.Platform platform, bool myself, bool golden_font)
     {
-        // The player's own row always shows the Android icon, whatever platform the entry reports.
+        // The player's own row shows the platform this game runs on, whatever the entry reports.
         if (myself)
         {
-            iconApple.gameObject.SetActive(false);
-            iconAndroid.gameObject.SetActive(true);
+            iconApple.gameObject.SetActive(UserProfile.GetPlatform() == Leaderboard.Platform.IOS);
+            iconAndroid.gameObject.SetActive(UserProfile.GetPlatform() == Leaderboard.Platform.Android);
         }
         else
         {

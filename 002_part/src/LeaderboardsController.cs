@@ -233,6 +233,9 @@ public class LeaderboardsController : MonoBehaviour {
     public void StopDownloads() {
         StopAllCoroutines();
         leaderboard.positionsQueuedForDownload.Clear();
+        // A stopped registration or submission is made again from the main menu.
+        registrationInProgress = false;
+        scoreSubmissionInProgress = false;
         scoreDownloadInProgress = false;
         needToRefreshScores = false;
         gui.HideLoading();

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Xml;
+using System.Globalization;
  
 /// <summary>
 /// Spawns obstacle patterns ahead of the camera at a running z position that scrolls toward zero
@@ -181,7 +182,9 @@ public class ObstacleSpawner : MonoBehaviour {
                 return;
             }
             ObstacleDefinition od = (ObstacleDefinition)currentPattern.obstacles[currentIndexInPattern];
-            activeObstacles.Add(SpawnObstacleAt(od, nextSpawnPosition));
+            Obstacle obstacle = SpawnObstacleAt(od, nextSpawnPosition);
+            if (obstacle != null)
+                activeObstacles.Add(obstacle);
             nextSpawnPosition += od.RandomSpaceAter();
             currentIndexInPattern += 1;
             if (currentIndexInPattern >= currentPattern.obstacles.Count)
@@ -192,7 +195,8 @@ public class ObstacleSpawner : MonoBehaviour {
     private Obstacle SpawnObstacleAt(ObstacleDefinition od, float z)
     {
         string resource = od.meshName;
-        GameObject obstacle = (GameObject)Instantiate(Resources.Load(resource, typeof(GameObject)));
+        Object prefab = Resources.Load(resource, typeof(GameObject));
+        GameObject obstacle = prefab ? (GameObject)Instantiate(prefab) : null;
         if(obstacle)
         {
             // Timing is measured to the front of the camera collision box, not to the camera
@@ -299,7 +303,7 @@ public class ObstacleSpawner : MonoBehaviour {
         Vector2 space_range = SplitFloatRange(xml_pattern.Attributes.GetNamedItem("spaceBefore").Value);
         pd.minSpaceBefore = space_range.x;
         pd.maxSpaceBefore = space_range.y;
-        pd.weight = float.Parse(xml_pattern.Attributes.GetNamedItem("weight").Value);
+        pd.weight = float.Parse(xml_pattern.Attributes.GetNamedItem("weight").Value, CultureInfo.InvariantCulture);
         foreach (XmlNode xml_obstacle in xml_pattern.ChildNodes)
             pd.obstacles.Add(ParseObstacle(xml_obstacle));
         return pd;
@@ -349,13 +353,13 @@ public class ObstacleSpawner : MonoBehaviour {
                 Debug.LogError("Error while splitting a float range: \"" + range_string + "\"");
                 return Vector2.zero;
             }
-            float first = float.Parse(splitted_values[0]);
-            float second = float.Parse(splitted_values[1]);
+            float first = float.Parse(splitted_values[0], CultureInfo.InvariantCulture);
+            float second = float.Parse(splitted_values[1], CultureInfo.InvariantCulture);
             return new Vector2(first, second);
         }
         else
         {
-            float value = float.Parse(range_string);
+            float value = float.Parse(range_string, CultureInfo.InvariantCulture);
             return new Vector2(value, value);
         }
     }

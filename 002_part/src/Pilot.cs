@@ -55,10 +55,12 @@ public class Pilot : MonoBehaviour {
         if ((xVariation + yVariation) > shipMovementConstraint)
         {
             Vector3 trans2 = intendedPos + trans;
+            trans2.z = 0.0f;
             trans2.Normalize();
             // The intended point lands on the radius given by the squared constant, e.g. 0.95² =
             // 0.9025, slightly inside the compared boundary.
             trans2 *= shipMovementConstraint;
+            trans2.z = intendedPos.z;
             trans2 -= intendedPos;
             return trans2;
         }

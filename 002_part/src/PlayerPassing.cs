@@ -25,6 +25,12 @@ public class PlayerPassing : MonoBehaviour {
         opponentName = transform.Find("TheirsNickLabel").GetComponent<SpriteText>();
         progressBar = transform.Find("Down/CompetitionProgressBar").GetComponent<UIProgressBar>();
 	}
+
+    void OnDestroy () {
+        GameController.OnGameStarted -= OnGameStarted;
+        GameController.OnGameExited -= OnGameEnded;
+        GameController.OnGameOver -= OnGameEnded;
+    }
 	
     public void OnGameStarted(int ignore) {
         gameObject.SetActive(true);

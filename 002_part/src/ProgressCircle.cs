@@ -27,6 +27,7 @@ public class ProgressCircle : MonoBehaviour {
 	/// final point exactly at the progress so partial arcs end cleanly.
 	/// </summary>
 	void CreateMesh(){
+		if (mesh) Destroy(mesh);
 		mesh = new Mesh();
 		
 		vertices.Clear();

@@ -34,6 +34,15 @@ public class ReplayController : MonoBehaviour
 		}
 	}
 
+	private void OnDestroy()
+	{
+		GameController.OnGameStarted -= OnGameStarted;
+		GameController.OnGamePaused -= OnGamePaused;
+		GameController.OnDelayedGameOver -= OnGameOver;
+		GameController.OnGameExited -= OnGameExited;
+		Everyplay.SharedInstance.ThumbnailReadyAtFilePath -= ThumbnailReadyAtFilePath;
+	}
+
 	private void OnGameStarted(int startSpeedThreshold)
 	{
 		if(DeviceDisabled()) return;

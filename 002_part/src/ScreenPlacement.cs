@@ -34,12 +34,21 @@ public class ScreenPlacement : MonoBehaviour {
 	
 	// Use this for initialization
 	void Awake () {
-	    ScreenOrientationChecker.OnScreenOrientationChange += () => ScreenOrientationChanged();
+	    ScreenOrientationChecker.OnScreenOrientationChange += ScreenOrientationChanged;
 		GameController.OnGameStarted += ScreenOrientationChanged;
 		pos = transform.position;
 		// Indexed by the game state's integer value; five entries must cover every state or the
 		// lookup throws.
 		alignInGameStatesOnly = new bool[5]{false, false, true, true, false};
+	}
+	
+	void OnDestroy () {
+	    ScreenOrientationChecker.OnScreenOrientationChange -= ScreenOrientationChanged;
+		GameController.OnGameStarted -= ScreenOrientationChanged;
+	}
+	
+	void ScreenOrientationChanged(){
+		ScreenOrientationChanged(1);
 	}
 	
 	/// <summary>

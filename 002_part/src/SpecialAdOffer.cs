@@ -46,7 +46,8 @@ public class SpecialAdOffer : SpecialOffer
 	}
 
 	private void InputDelegate(){
-		// The handler is removed only in OnAdFinished.
+		// Subscribed once however often the offer is tapped; removed in OnAdFinished.
+		AdColonyController.OnAdFinished -= OnAdFinished;
 		AdColonyController.OnAdFinished += OnAdFinished;
 
 		AdColonyController.PlayAd();

@@ -47,7 +47,7 @@ public class SpecialOffersManager : MonoBehaviour {
 		for(int i = 0; i < indices.Length; i++){
 			// The order is randomised so the first active offer found varies. At most one offer is
 			// shown per menu entry, and none if no offer is active.
-			int rand = UnityEngine.Random.Range(0, indices.Length);
+			int rand = UnityEngine.Random.Range(i, indices.Length);
 			
 			//Swap the 2 indices
 			int temp = indices[rand];

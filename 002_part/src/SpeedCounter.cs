@@ -18,6 +18,7 @@ public class SpeedCounter : MonoBehaviour {
 	void Awake(){
 		if(instance != null){
 			Destroy(this);
+			return;
 		}
 		
 		instance = this;

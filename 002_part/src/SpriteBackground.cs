@@ -22,7 +22,8 @@ public class SpriteBackground : MonoBehaviour{
 	/// on every colour change.
 	/// </summary>
 	public void CreateMesh(){
-		mesh = new Mesh();
+		if (mesh == null)
+			mesh = new Mesh();
 		
 		//Create the vertices
 		Vector3[] verts = new Vector3[16];

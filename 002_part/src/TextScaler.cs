@@ -22,9 +22,8 @@ public class TextScaler : MonoBehaviour {
 			
 			float s = maxTextLength / renderer.bounds.size.x;
 			
-			// Uniform scale: a width of 10 with a maximum of 5 gives 0.5 on every axis, ignoring
-			// the original scale.
-			transform.localScale = Vector3.one * s;
+			// A width of 10 with a maximum of 5 halves the original scale on every axis.
+			transform.localScale = scale * s;
 		}
 	}
 	

@@ -198,7 +198,7 @@ namespace UnityEngine
         private static void Remove(Component c)
         {
             c.destroyed = true;
-            if (c is MonoBehaviour m) { behaviours.Remove(m); m.StopAllCoroutines(); m.RefreshEnabled(); }
+            if (c is MonoBehaviour m) { behaviours.Remove(m); m.StopAllCoroutines(); m.RefreshEnabled(); if (m.awoken) Send(m, "OnDestroy", null); }
             if (c is Collider col) colliders.Remove(col);
         }
 
