@@ -239,7 +239,7 @@ public class LeaderboardGUI : MonoBehaviour
         RefreshLeaderboard(true);
     }
 
-    public void RefreshLeaderboard(bool center_on_me = true)
+    public void RefreshLeaderboard(bool center_on_me)
     {
         float last_scroll = list.ScrollPosition;
         list.ClearList(true);

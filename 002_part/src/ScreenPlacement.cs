@@ -54,7 +54,7 @@ public class ScreenPlacement : MonoBehaviour {
 	/// <summary>
 	/// The int parameter lets this also subscribe to OnGameStarted, which passes a speed threshold.
 	/// </summary>
-	void ScreenOrientationChanged(int justIgnoreMe = 1){
+	void ScreenOrientationChanged(int justIgnoreMe){
 		if(alignInGameStatesOnly[(int)GameController.instance.gameState] || alwaysAlign){
 			screenCorners = CountCorners();
 			switch(screenAlignHorizontal){
