@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -93,9 +94,12 @@ public class AdMobBanner : MonoBehaviour {
         if (class_Local != IntPtr.Zero) {
             // note, keeping the local reference here can cause errors in Unity.
             // need to keep a global ref instead.
+            // The global reference of an earlier configure is released before it is replaced.
+            if (class_AdMobBanner != IntPtr.Zero) {
+                AndroidJNI.DeleteGlobalRef(class_AdMobBanner);
+            }
             class_AdMobBanner = AndroidJNI.NewGlobalRef(class_Local);
-            // The local reference is dropped once the global one exists; the global one is never
-            // released and is replaced on each configure.
+            // The local reference is dropped once the global one exists.
             AndroidJNI.DeleteLocalRef(class_Local);
 
             //obtain method id for our static callback method
@@ -131,11 +135,11 @@ public class AdMobBanner : MonoBehaviour {
         Debug.Log(args);
 
         // Expects "width|height" from the plugin, e.g. "320|50" gives 320 and 50; a missing '|'
-        // makes size[1] throw, and Parse uses the current culture, so a comma decimal separator
-        // changes how "320.5" reads.
+        // makes size[1] throw. Java writes decimals with a point, so they are read that way in any
+        // culture.
         string[] size = args.Split('|');
-        float width = float.Parse(size[0]);
-        float height = float.Parse(size[1]);
+        float width = float.Parse(size[0], CultureInfo.InvariantCulture);
+        float height = float.Parse(size[1], CultureInfo.InvariantCulture);
 
         Debug.Log("(Width, Height) : (" + width + ", " + height + ")");
 

@@ -51,6 +51,10 @@ namespace UnityEngine
             return obj;
         }
 
+        public static void DeleteGlobalRef(IntPtr obj)
+        {
+        }
+
         public static void DeleteLocalRef(IntPtr obj)
         {
         }
