@@ -82,9 +82,9 @@ public static class Host
         string dir = Directory.CreateTempSubdirectory("balance-").FullName;
         foreach (string file in Directory.GetFiles(Path.Combine(Root, "Resources", "Balance")))
             File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-        string settings = Path.Combine(dir, changed), text = File.ReadAllText(settings);
+        string changedPath = Path.Combine(dir, changed), text = File.ReadAllText(changedPath);
         Assert.Contains(from, text);
-        File.WriteAllText(settings, text.Replace(from, to));
+        File.WriteAllText(changedPath, text.Replace(from, to));
         return dir;
     }
 
